@@ -1,0 +1,12 @@
+using EvvaTix.SaaS.Backup.Shared.Dtos;
+using EvvaTix.SaaS.Backup.Shared.Models;
+
+namespace EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
+
+public interface IBackupFileManager
+{
+    /// <summary>
+    /// Runs the file backup job with the given id and returns its summary.
+    /// </summary>
+    Task<BackupResultDto> ExecuteAsync(Guid jobId, IProgress<BackupProgressReport>? progress = null, CancellationToken ct = default);
+}

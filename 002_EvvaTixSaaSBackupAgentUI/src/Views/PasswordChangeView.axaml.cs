@@ -1,0 +1,36 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using System;
+using EvvaTix.SaaS.Backup.Agent.UI.ViewModels;
+
+namespace EvvaTix.SaaS.Backup.Agent.UI.Views
+{
+    public partial class PasswordChangeView : Window
+    {
+        public PasswordChangeView()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnOpened(EventArgs e)
+        {
+            base.OnOpened(e);
+            // The handler is attached only here, so DataContext must be set before the window
+            // opens.
+            if (DataContext is PasswordChangeViewModel vm)
+            {
+                // ViewModel üzerinden gelen kapanma isteğini dinle
+                vm.CloseAction = (passwd) => {
+                    // The password becomes the result of the awaited ShowDialog.
+                    this.Close(passwd);
+                }; 
+            }
+        }
+
+        public void CloseDialog(object sender, Avalonia.Interactivity.RoutedEventArgs e)
+        {
+            // A null result tells the caller the change was cancelled.
+            this.Close(null);
+        }
+    }
+}

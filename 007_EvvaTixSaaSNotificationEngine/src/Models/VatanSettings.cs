@@ -1,0 +1,14 @@
+namespace EvvaTix.SaaS.Notification.Engine.Models
+{
+    /// <summary>
+    /// Shared by the Vatan text and chat-app providers; the client reads the fields it needs.
+    /// </summary>
+    public class VatanSettings
+    {
+        public string ApiKey { get; set; }
+        public string Sender { get; set; }
+        public string WhatsAppPhone { get; set; }
+        public string WhatsAppPassword { get; set; }
+        public string WhatsAppRegId { get; set; }
+    }
+}
