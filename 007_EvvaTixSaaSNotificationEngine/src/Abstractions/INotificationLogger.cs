@@ -1,0 +1,9 @@
+using EvvaTix.SaaS.Notification.Engine.Models;
+
+namespace EvvaTix.SaaS.Notification.Engine.Abstractions
+{
+    public interface INotificationLogger
+    {
+        Task LogAsync(NotificationRequest request, NotificationResult result, CancellationToken ct = default);
+    }
+}

@@ -1,0 +1,9 @@
+namespace EvvaTix.SaaS.Notification.Engine.Abstractions
+{
+    public interface ISettingsMapper
+    {
+        Type TargetType { get; }
+
+        object Map();
+    }
+}

@@ -1,0 +1,9 @@
+namespace EvvaTix.SaaS.Notification.Engine.Enums
+{
+    public enum NotificationChannel
+    {
+        Sms,
+        Email,
+        WhatsApp
+    }
+}
