@@ -3,9 +3,19 @@
 set -uo pipefail
 cd "$(dirname "$0")/.."
 
+. tests/services.sh
+
+# Notification stand-ins: Vatan messaging service (stubs/saas_standin.py) and an SMTP server (aiosmtpd).
+dpkg -s python3-aiosmtpd >/dev/null 2>&1 || { apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq python3-aiosmtpd >/dev/null; }
+export VATAN_URL=http://127.0.0.1:5070/ VATAN_RECORD=/tmp/chrono-vatan.jsonl SMTP_PORT=2525 SMTP_MAILDIR=/tmp/chrono-maildir
+python3 stubs/saas_standin.py --port 5070 --record "$VATAN_RECORD" 2>/tmp/chrono-vatan.log & vatan_pid=$!
+/usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:$SMTP_PORT -c aiosmtpd.handlers.Mailbox "$SMTP_MAILDIR" >/tmp/chrono-smtp.log 2>&1 & smtp_pid=$!
+for i in $(seq 30); do curl -s "$VATAN_URL" >/dev/null && (exec 3<>/dev/tcp/127.0.0.1/$SMTP_PORT) 2>/dev/null && break; sleep 1; done
+
 dotnet test ChronoBackup.sln 2>&1 | tee /tmp/chrono-test.log
 rc=${PIPESTATUS[0]}
-passed=$(grep -oE 'Passed: +[0-9]+' /tmp/chrono-test.log | grep -oE '[0-9]+' | paste -sd+ | bc 2>/dev/null || echo 0)
-failed=$(grep -oE 'Failed: +[0-9]+' /tmp/chrono-test.log | grep -oE '[0-9]+' | paste -sd+ | bc 2>/dev/null || echo 0)
+kill $vatan_pid $smtp_pid 2>/dev/null
+passed=$(grep -oE 'Passed: +[0-9]+' /tmp/chrono-test.log | grep -oE '[0-9]+' | awk "{s+=\$1} END {print s+0}")
+failed=$(grep -oE 'Failed: +[0-9]+' /tmp/chrono-test.log | grep -oE '[0-9]+' | awk "{s+=\$1} END {print s+0}")
 echo "${passed:-0} passed, ${failed:-0} failed"
 exit $rc

@@ -5,13 +5,13 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
 public interface IAgentIdentityService
 {
     AppSettings GetSettings();
-    (string DeviceId, string FriendlyName) GetRuntimeIdentity();
+    (string? TenantId, string? DeviceId) GetRuntimeIdentity();
     /// <summary>
-    /// Returns a success flag, a message and the tenant id issued on registration.
+    /// Returns a success flag, the agent token issued on registration and an error message.
     /// </summary>
-    Task<(bool Success, string Message, string? TenantId)> RegisterAsync(
+    Task<(bool Success, string Token, string ErrorMessage)> RegisterAsync(
         AppSettings settings,
-        CancellationToken token);
+        CancellationToken token = default);
     /// <summary>
     /// Returns the settings for a device that is registered, registering it first where needed.
     /// </summary>

@@ -1,6 +1,5 @@
 using EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
 using EvvaTix.SaaS.Backup.Agent.Core.Models;
-using EvvaTix.SaaS.Backup.Shared;
 using EvvaTix.SaaS.Backup.Shared.Enums;
 using EvvaTix.SaaS.Backup.Shared.Models;
 using System.Collections.Concurrent;

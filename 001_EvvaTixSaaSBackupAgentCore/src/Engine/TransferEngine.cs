@@ -3,7 +3,6 @@ using EvvaTix.SaaS.Backup.Agent.Core.Persistence;
 using EvvaTix.SaaS.Backup.Shared.Dtos;
 using EvvaTix.SaaS.Backup.Shared.Enums;
 using EvvaTix.SaaS.Backup.Shared.Models;
-using EvvaTix.SaaS.Backup.Shared.Utils;
 using System.Security.Cryptography;
 using System.Text.Json;
 

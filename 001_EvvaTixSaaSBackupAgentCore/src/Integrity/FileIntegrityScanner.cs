@@ -1,7 +1,6 @@
 using EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
 using EvvaTix.SaaS.Backup.Agent.Core.Engine;
 using EvvaTix.SaaS.Backup.Agent.Core.Persistence;
-using EvvaTix.SaaS.Backup.Agent.Core.Storage.Local;
 using EvvaTix.SaaS.Backup.Shared.Enums; 
 using EvvaTix.SaaS.Backup.Shared.Models; 
 using LiteDB;

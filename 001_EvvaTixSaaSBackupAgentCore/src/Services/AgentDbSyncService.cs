@@ -53,7 +53,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
                 // force skips the hash check and uploads even when nothing changed.
                 if (!force && currentHash == options.LastConfigHash)
                 {
-                    return new AgentSyncResult(IsSuccess: true, Message: "Veritabanı zaten güncel.", ConfigHash: currentHash);
+                    return new AgentSyncResult(IsSuccess: true, Message: "Veritabanı zaten güncel.", Hash: currentHash);
                 }
 
                 if (!Directory.Exists(options.ShadowCopyPath))
@@ -79,7 +79,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
                         // is retried on the next call.
                         options.LastConfigHash = currentHash;
                         _configService.SaveSettings(options);
-                        return new AgentSyncResult(IsSuccess: true, Message: "Ayar yedeği buluta mühürlendi.", ConfigHash: currentHash);
+                        return new AgentSyncResult(IsSuccess: true, Message: "Ayar yedeği buluta mühürlendi.", Hash: currentHash);
                     }
 
                     return new AgentSyncResult(IsSuccess: false, Message: "Transfer hatası: " + result.ErrorMessage);

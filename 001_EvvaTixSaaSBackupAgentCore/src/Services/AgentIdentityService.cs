@@ -116,7 +116,7 @@ public class AgentIdentityService : IAgentIdentityService
     /// </summary>
     public async Task<(bool Success, string Token, string ErrorMessage)> RegisterAsync(
         AppSettings settings,
-        CancellationToken token)
+        CancellationToken token = default)
     {
         EnsureMachineId(settings);
 

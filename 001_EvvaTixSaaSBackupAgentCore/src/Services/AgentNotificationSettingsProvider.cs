@@ -26,8 +26,8 @@ public class AgentNotificationSettingsProvider : INotificationSettingsProvider
         return channel switch
         {
             NotificationChannel.Sms => new[] { NotificationProviderType.VatanSms },
-            NotificationChannel.Email => new[] { NotificationProviderType.Smtp },
-            NotificationChannel.WhatsApp => new[] { NotificationProviderType.WhatsAppVatan },
+            NotificationChannel.Email => new[] { NotificationProviderType.SmtpEmail },
+            NotificationChannel.WhatsApp => new[] { NotificationProviderType.VatanWhatsApp },
             _ => Array.Empty<NotificationProviderType>()
         };
     }

@@ -187,7 +187,7 @@ public class BackupResultViewModel : ViewModelBase
                 Phones = recipients,
                 Message = message,
                 FilePath = tempPath,
-                Channel = NotificationChannel.Whatsapp
+                Channel = NotificationChannel.WhatsApp
             });
         }
         catch (Exception)

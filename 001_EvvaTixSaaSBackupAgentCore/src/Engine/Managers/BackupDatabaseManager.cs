@@ -6,7 +6,6 @@ using EvvaTix.SaaS.Backup.Agent.Core.Security;
 using EvvaTix.SaaS.Backup.Agent.Core.Services;
 using EvvaTix.SaaS.Backup.Shared.Dtos;
 using EvvaTix.SaaS.Backup.Shared.Enums;
-using EvvaTix.SaaS.Backup.Shared.Helpers;
 using EvvaTix.SaaS.Backup.Shared.Models;
 
 namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers

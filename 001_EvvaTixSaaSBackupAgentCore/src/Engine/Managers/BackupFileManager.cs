@@ -134,9 +134,9 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 versionToSave.DeviceId = settings.DeviceId;
 
                 List<BackupItemDetailDto> fileSummaries;
-                // A LocalPath target needs no copy step, so every file is reported as successful
+                // A Local target needs no copy step, so every file is reported as successful
                 // with its recorded size.
-                if (job.BackupTargetType == BackupTargetType.LocalPath)
+                if (job.BackupTargetType == BackupTargetType.Local)
                 {
                     fileSummaries = versionToSave.Files.Select(f => new BackupItemDetailDto { ItemName = f.RelativePath, IsSuccess = true, FileSize = f.Size }).ToList();
                 }

@@ -1,0 +1,3 @@
+namespace EvvaTix.SaaS.Shared.DTOs.Supports;
+
+public class UploadFileDto { }

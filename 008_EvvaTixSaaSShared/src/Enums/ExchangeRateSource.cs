@@ -1,0 +1,3 @@
+namespace EvvaTix.SaaS.Shared.Enums;
+
+public enum ExchangeRateSource { }
