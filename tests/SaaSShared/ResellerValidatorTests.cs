@@ -10,11 +10,12 @@ public class ResellerValidatorTests
     static string[] Errors<T>(FluentValidation.AbstractValidator<T> v, T dto) => v.Validate(dto).Errors.Select(e => e.ErrorMessage).ToArray();
 
     [Theory]
-    [InlineData("1234567890", "ali@bayi.com.tr", "0532 123 45 67", null)]
-    [InlineData("1234567891", "ali@bayi.com.tr", "0532 123 45 67", "Geçersiz Vergi No.")]
+    [InlineData("3820012340", "ali@bayi.com.tr", "0532 123 45 67", null)]
+    [InlineData("3820012349", "ali@bayi.com.tr", "0532 123 45 67", "Geçersiz Vergi No.")]
     [InlineData("10000000146", "ali@bayi.com.tr", "+90 (532) 123-4567", null)]
     [InlineData("10000000147", "ali@bayi.com.tr", "0532 123 45 67", "Geçersiz TC Kimlik No.")]
-    [InlineData("10000000156", "ali@bayi.com.tr", "0532 123 45 67", "Geçersiz TC Kimlik No.")]
+    [InlineData("10000000157", "ali@bayi.com.tr", "0532 123 45 67", "Geçersiz TC Kimlik No.")]
+    [InlineData("01234567840", "ali@bayi.com.tr", "0532 123 45 67", "Geçersiz TC Kimlik No.")]
     [InlineData("123456789", "ali@bayi", "0532-ab", "Geçerli bir e-posta adresi giriniz.|Geçerli bir telefon numarası giriniz.|Vergi No 10, TC No 11 haneli olmalıdır.")]
     public void Reseller_checks_tax_number_identity_number_email_and_phone(string tax, string email, string phone, string? expected)
     {
