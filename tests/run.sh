@@ -5,6 +5,9 @@ cd "$(dirname "$0")/.."
 
 . tests/services.sh
 
+# PDF reports: DejaVu Sans for the QuestPDF stand-in, pdftotext to read the reports back.
+dpkg -s fonts-dejavu-core poppler-utils >/dev/null 2>&1 || { apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq fonts-dejavu-core poppler-utils >/dev/null; }
+
 # Notification stand-ins: Vatan messaging service (stubs/saas_standin.py) and an SMTP server (aiosmtpd).
 dpkg -s python3-aiosmtpd >/dev/null 2>&1 || { apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq python3-aiosmtpd >/dev/null; }
 export VATAN_URL=http://127.0.0.1:5070/ VATAN_RECORD=/tmp/chrono-vatan.jsonl SMTP_PORT=2525 SMTP_MAILDIR=/tmp/chrono-maildir

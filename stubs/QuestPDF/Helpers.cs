@@ -5,7 +5,7 @@ namespace QuestPDF.Helpers
 
     public static class PageSizes
     {
-        public static PageSize A4 => new(595.4f, 842f);
+        public static PageSize A4 => new(595.28f, 841.89f);
     }
 
     public static class Colors

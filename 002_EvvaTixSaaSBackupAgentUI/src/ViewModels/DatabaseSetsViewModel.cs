@@ -907,12 +907,12 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
             $"{(int)SelectedJob.LastDuration.Value.TotalMinutes} dk {SelectedJob.LastDuration.Value.Seconds} sn";
 
         /// <summary>
-        /// Statuses other than Succeeded and Failed show gray.
+        /// Statuses other than Completed and Failed show gray.
         /// </summary>
         public Avalonia.Media.IImmutableSolidColorBrush LastStatusColor => SelectedJob == null ? Avalonia.Media.Brushes.Transparent :
             SelectedJob.LastStatus switch
             {
-                BackupJobStatus.Succeeded => Avalonia.Media.Brushes.Green,
+                BackupJobStatus.Completed => Avalonia.Media.Brushes.Green,
                 BackupJobStatus.Failed => Avalonia.Media.Brushes.Red,
                 _ => Avalonia.Media.Brushes.Gray
             };

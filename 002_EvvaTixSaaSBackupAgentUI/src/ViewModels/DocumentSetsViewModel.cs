@@ -711,7 +711,7 @@ public class DocumentSetsViewModel : ViewModelBase
             // is transparent.
             return SelectedJob.LastStatus switch
             {
-                BackupJobStatus.Success => Brushes.Green,
+                BackupJobStatus.Completed => Brushes.Green,
                 BackupJobStatus.Failed => Brushes.Red,
                 _ => Brushes.Gray
             };

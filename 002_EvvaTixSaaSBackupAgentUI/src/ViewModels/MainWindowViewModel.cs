@@ -1,6 +1,7 @@
 using System;
 using System.Reactive;
 using EvvaTix.SaaS.Backup.Agent.Core.Services;
+using EvvaTix.SaaS.Backup.Shared.Models;
 using ReactiveUI;
 using Avalonia.Threading;
 using EvvaTix.SaaS.Backup.Agent.UI.Services;
@@ -34,6 +35,11 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
             get => _isBackupRunning;
             set => this.RaiseAndSetIfChanged(ref _isBackupRunning, value);
         }
+
+        /// <summary>
+        /// The stored settings, read when the title bar binds them (the device name).
+        /// </summary>
+        public AppSettings Settings => _dbService.GetSettings();
 
         /// <summary>
         /// Order matters: the old page is deactivated and disposed before the swap, and the new

@@ -363,8 +363,9 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
             {
                 // The 5-second timeout bounds how long IsBusy keeps the commands disabled. The
                 // service returns the public IP as plain text, which is trimmed before use.
+                // CHRONO_PUBLIC_IP_URL replaces the service's address (e.g. with a local stand-in).
                 using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
-                var ip = await client.GetStringAsync("https://api.ipify.org");
+                var ip = await client.GetStringAsync(Environment.GetEnvironmentVariable("CHRONO_PUBLIC_IP_URL") ?? "https://api.ipify.org");
 
                 DeviceIpAddress = ip.Trim();
                 StatusMessage = "✅ Bağlantı başarılı.";

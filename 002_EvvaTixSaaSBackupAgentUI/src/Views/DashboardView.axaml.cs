@@ -3,22 +3,11 @@ using Avalonia.Markup.Xaml;
 
 namespace EvvaTix.SaaS.Backup.Agent.UI.Views
 {
-    public class DashboardView : UserControl
+    public partial class DashboardView : UserControl
     {
         public DashboardView()
         {
             InitializeComponent();
-        }
-
-        /// <summary>
-        /// Passing false skips loading the XAML, leaving the control empty.
-        /// </summary>
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
         }
     }
 }

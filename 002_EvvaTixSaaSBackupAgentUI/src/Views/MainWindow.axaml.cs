@@ -156,7 +156,7 @@ public partial class MainWindow : Window
     /// <summary>
     /// Handles close confirmation logic.
     /// </summary>
-    private async System.Threading.Tasks.Task HandleCloseAsync(MainWindowViewModel viewModel)
+    internal async System.Threading.Tasks.Task HandleCloseAsync(MainWindowViewModel viewModel)
     {
         var message = "Uygulamadan çıkmak istediğinize emin misiniz?";
         

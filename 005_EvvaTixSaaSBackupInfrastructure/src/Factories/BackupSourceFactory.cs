@@ -38,10 +38,10 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Factories
                 DatabaseType.SqlServer =>
                     new MssqlProvider(job),
 
-                DatabaseType.PostgreSQL =>
+                DatabaseType.PostgreSql =>
                     new PostgreSqlProvider(job, _toolResolver, _processRunner),
 
-                DatabaseType.MySQL =>
+                DatabaseType.MySql =>
                     new MySqlProvider(job, _toolResolver, _processRunner),
 
                 DatabaseType.Oracle =>

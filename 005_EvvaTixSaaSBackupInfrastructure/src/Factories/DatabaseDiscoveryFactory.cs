@@ -36,11 +36,11 @@ public class DatabaseDiscoveryFactory : IDatabaseDiscoveryFactory
         // NotSupportedException.
         return type switch
         {
-            DatabaseType.MSSQL      => new MssqlProvider(job),
-            DatabaseType.PostgreSQL => new PostgreSqlProvider(job, _toolResolver, _processRunner),
-            DatabaseType.MySQL      => new MySqlProvider(job, _toolResolver, _processRunner),
+            DatabaseType.SqlServer  => new MssqlProvider(job),
+            DatabaseType.PostgreSql => new PostgreSqlProvider(job, _toolResolver, _processRunner),
+            DatabaseType.MySql      => new MySqlProvider(job, _toolResolver, _processRunner),
             DatabaseType.Oracle     => new OracleProvider(job, _toolResolver, _processRunner),
-            DatabaseType.DB2        => new Db2Provider(job, _toolResolver, _processRunner),
+            DatabaseType.Db2        => new Db2Provider(job, _toolResolver, _processRunner),
             DatabaseType.Firebird   => new FirebirdProvider(job, _toolResolver, _processRunner),
             _ => throw new NotSupportedException($"Desteklenmeyen DatabaseType: {type}")
         };

@@ -171,7 +171,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
 
                 // Any failed file downgrades the result to Warning; the job still counts as having
                 // run.
-                var result = resultSummary.FailedCount == 0 ? BackupJobStatus.Success : BackupJobStatus.Warning;
+                var result = resultSummary.FailedCount == 0 ? BackupJobStatus.Completed : BackupJobStatus.Warning;
                 UpdateJobStatus(job, result, sw.Elapsed, resultSummary.FailedCount > 0 ? $"{resultSummary.FailedCount} hata mevcut." : string.Empty);
 
                 progress?.Report(new BackupProgressReport(100, "✅ İşlem tamamlandı.", result));

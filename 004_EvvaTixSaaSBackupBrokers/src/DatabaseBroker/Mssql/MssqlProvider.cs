@@ -14,7 +14,7 @@ public class MssqlProvider : IDatabaseDiscoveryProvider, IBackupSource
     private readonly string _connectionString;
     private readonly DatabaseJob _job;
 
-    public SharedDatabaseType Type => SharedDatabaseType.MSSQL;
+    public SharedDatabaseType Type => SharedDatabaseType.SqlServer;
 
     public MssqlProvider(DatabaseJob job)
     {

@@ -1,0 +1,77 @@
+using System;
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using EvvaTix.SaaS.Backup.Agent.UI.Services;
+using EvvaTix.SaaS.Backup.Agent.UI.ViewModels;
+using EvvaTix.SaaS.Backup.Agent.UI.Views;
+using EvvaTix.SaaS.Backup.Infrastructure;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace EvvaTix.SaaS.Backup.Agent.UI;
+
+public partial class App : Application
+{
+    /// <summary>
+    /// The program's services; null until the framework initialization has completed.
+    /// </summary>
+    public static IServiceProvider? ServiceProvider { get; private set; }
+
+    public override void Initialize()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
+
+    public override void OnFrameworkInitializationCompleted()
+    {
+        // The agent's services, then the window program's own: the dialogs, the update services and
+        // one instance of each page, so a page keeps its state between visits.
+        ServiceProvider = new ServiceCollection()
+            .AddChronoBackupAgent()
+            .AddSingleton<IDialogService, DialogService>()
+            .AddSingleton<UpdateService>()
+            .AddSingleton<UpdateOrchestrator>()
+            .AddSingleton<UpdateSuccessService>()
+            .AddSingleton<DashboardViewModel>()
+            .AddSingleton<ReportsViewModel>()
+            .AddSingleton<ActiveJobsViewModel>()
+            .AddSingleton<PassedJobsViewModel>()
+            .AddSingleton<StorageExplorerViewModel>()
+            .AddSingleton<DocumentSetsViewModel>()
+            .AddSingleton<DatabaseSetsViewModel>()
+            .AddSingleton<RegistrationViewModel>()
+            .AddSingleton<SettingsViewModel>()
+            .AddSingleton<SyncStatusViewModel>()
+            .AddSingleton<AboutViewModel>()
+            .AddSingleton<MainWindowViewModel>()
+            .BuildServiceProvider();
+
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            desktop.MainWindow = new MainWindow
+            {
+                DataContext = ServiceProvider.GetRequiredService<MainWindowViewModel>()
+            };
+        }
+
+        base.OnFrameworkInitializationCompleted();
+    }
+
+    private static MainWindow? Main =>
+        (Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow as MainWindow;
+
+    private void OnTrayShowClick(object? sender, EventArgs e)
+    {
+        Main?.Show();
+        Main?.Activate();
+    }
+
+    /// <summary>
+    /// Asks the same question as the window's own exit; only a confirmed exit ends the program.
+    /// </summary>
+    private void OnTrayExitClick(object? sender, EventArgs e)
+    {
+        if (Main?.DataContext is MainWindowViewModel vm)
+            _ = Main.HandleCloseAsync(vm);
+    }
+}
