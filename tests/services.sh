@@ -37,3 +37,6 @@ export S3_PORT=5055 S3_URL=http://127.0.0.1:5055
 pkill -f "moto.server.*$S3_PORT" 2>/dev/null
 python3 -m moto.server -H 127.0.0.1 -p "$S3_PORT" >/tmp/chrono-moto.log 2>&1 &
 for i in $(seq 30); do curl -s "$S3_URL" >/dev/null && break; sleep 1; done
+# The tests' chunk bucket; the agent's code expects its bucket to exist.
+export S3_BUCKET=chrono-test
+curl -s -X PUT "$S3_URL/$S3_BUCKET" >/dev/null

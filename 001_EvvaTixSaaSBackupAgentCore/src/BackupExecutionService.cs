@@ -46,9 +46,11 @@ public class BackupExecutionService
             // surfaces as OperationCanceledException.
             token.ThrowIfCancellationRequested();
             _logger.LogInformation("Starting database backup job {jobId}", jobId);
-            await _databaseManager.ExecuteAsync(jobId, progress, token);
+            var result = await _databaseManager.ExecuteAsync(jobId, progress, token);
 
             token.ThrowIfCancellationRequested();
+            // The manager reports a failed run in its result rather than throwing.
+            if (result.FailedCount > 0) throw new Exception($"{result.FailedCount} hata mevcut.");
             _logger.LogInformation("Database backup completed {jobId}", jobId);
         }
         catch (OperationCanceledException)
@@ -93,9 +95,10 @@ public class BackupExecutionService
             token.ThrowIfCancellationRequested();
             _logger.LogInformation("Starting file backup job {jobId}", jobId);
 
-            await _fileManager.ExecuteAsync(jobId, progress, token);
+            var result = await _fileManager.ExecuteAsync(jobId, progress, token);
 
             token.ThrowIfCancellationRequested();
+            if (result.FailedCount > 0) throw new Exception($"{result.FailedCount} hata mevcut.");
             _logger.LogInformation("File backup completed {jobId}", jobId);
         }
         catch (OperationCanceledException)

@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 /// </summary>
 public class Chunker
 {
-    private const int ChunkSize = 4 * 1024 * 1024;
+    public const int ChunkSize = 4 * 1024 * 1024;
 
     public async IAsyncEnumerable<ChunkData> ProcessStreamAsync(
         Stream stream,

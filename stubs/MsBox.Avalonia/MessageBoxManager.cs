@@ -73,7 +73,7 @@ public class MessageBoxStandard
             buttons.Children.Add(button);
         }
 
-        var glyph = _p.Icon switch { Icon.Info => "ℹ", Icon.Error => "⛔", Icon.Question => "❓", _ => "" };
+        var glyph = _p.Icon switch { Icon.Info => "ℹ", Icon.Error => "✖", Icon.Question => "?", _ => "" };
         var body = new DockPanel { Margin = new global::Avalonia.Thickness(20), LastChildFill = true };
         DockPanel.SetDock(buttons, Dock.Bottom);
         buttons.Margin = new global::Avalonia.Thickness(0, 16, 0, 0);

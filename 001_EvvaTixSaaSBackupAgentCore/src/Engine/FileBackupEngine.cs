@@ -87,6 +87,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
                         // ChunkThreshold is in megabytes, and the long cast keeps the product from
                         // overflowing int. With 50, files of 52,428,800 bytes or more are chunked.
                         jobCtxCopy.IsChunkingEnabled = context.IsChunkingEnabled && file.Length >= chunkLimitBytes;
+                        jobCtxCopy.EstimatedChunkCount = (int)Math.Ceiling((double)file.Length / Chunker.ChunkSize);
             
                         // Akıllı Sıkıştırma Kontrolü
                         if (!ShouldCompress(file.AbsolutePath))

@@ -6,21 +6,24 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
     public class FileRetentionEngine
     {
         private readonly IFileVersionRepository _repo;
+        private readonly ChunkReferenceManager _refs;
 
-        public FileRetentionEngine(IFileVersionRepository repo)
+        public FileRetentionEngine(IFileVersionRepository repo, ChunkReferenceManager refs)
         {
             _repo = repo;
+            _refs = refs;
         }
 
         /// <summary>
-        /// Both rules run over one list read at the start, so a version is kept only if it passes
-        /// every rule that is set. A version that breaks both rules gets SoftDelete twice.
+        /// Both rules run over one list of the job's versions read at the start, so a version is
+        /// kept only if it passes every rule that is set. A removed version releases its files'
+        /// chunk references once, even when it breaks both rules.
         /// </summary>
-        public void ApplyPolicy(Shared.Models.RetentionPolicy policy)
+        public void ApplyPolicy(Guid jobId, Shared.Models.RetentionPolicy policy)
         {
             // 1. Sadece aktif (silinmemiş) versiyonları getir
             var versions = _repo.GetAll()
-                .Where(v => !v.IsDeleted)
+                .Where(v => v.JobId == jobId && !v.IsDeleted)
                 .OrderByDescending(v => v.CreatedAtUtc)
                 .ToList();
 
@@ -33,7 +36,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
 
                 foreach (var v in toDelete)
                 {
-                    _repo.SoftDelete(v.Id);
+                    Remove(v);
                 }
             }
 
@@ -49,8 +52,18 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
 
                 foreach (var v in oldVersions)
                 {
-                    _repo.SoftDelete(v.Id);
+                    Remove(v);
                 }
+            }
+
+            void Remove(Shared.Models.BackupVersion v)
+            {
+                if (v.IsDeleted) return;
+                v.IsDeleted = true;
+                _repo.SoftDelete(v.Id);
+                foreach (var file in v.Files)
+                    foreach (var hash in file.Chunks.Select(c => c.Hash).Distinct())
+                        _refs.RemoveReference(hash);
             }
         }
     }

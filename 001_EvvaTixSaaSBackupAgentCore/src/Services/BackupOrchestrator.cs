@@ -113,12 +113,12 @@ public class BackupOrchestrator
                 
                 var ctx = context.Clone();
                 // ChunkThreshold is in MiB. For example, 100 gives 104,857,600 bytes, and a 250
-                // MiB file then gives an estimate of ceil(2.5) = 3 chunks. Smaller files go as a
-                // single piece.
+                // MiB file then gives an estimate of ceil(250 / 4) = 63 chunks of 4 MiB. Smaller
+                // files go as a single piece.
                 long chunkThresholdBytes = (long)job.ChunkThreshold * 1024 * 1024;
                 ctx.IsChunkingEnabled = job.IsChunkingEnabled && fileInfo.Length >= chunkThresholdBytes;
                 ctx.EstimatedChunkCount = ctx.IsChunkingEnabled
-                    ? (int)Math.Ceiling((double)fileInfo.Length / chunkThresholdBytes)
+                    ? (int)Math.Ceiling((double)fileInfo.Length / Chunker.ChunkSize)
                     : 1;
 
                 // .bak files are sent without compression; other files follow the job setting.
@@ -295,7 +295,7 @@ public class BackupOrchestrator
                 long thresholdBytes = (long)job.ChunkThreshold * 1024 * 1024;
                 ctx.IsChunkingEnabled = job.IsChunkingEnabled && fileInfo.Length >= thresholdBytes;
                 ctx.EstimatedChunkCount = ctx.IsChunkingEnabled
-                    ? (int)Math.Ceiling((double)fileInfo.Length / thresholdBytes)
+                    ? (int)Math.Ceiling((double)fileInfo.Length / Chunker.ChunkSize)
                     : 1;
 
                 await using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read, 1024 * 1024, FileOptions.SequentialScan | FileOptions.Asynchronous);

@@ -255,7 +255,7 @@ public class BackupVersionService
     // =========================
     // SEARCH FILES
     // =========================
-    public IEnumerable<(BackupVersion version, FileEntry file)> SearchFiles(string term)
+    public IEnumerable<(BackupVersion Version, FileEntry File)> SearchFiles(string term)
     {
         // Iteration is deferred: nothing is queried until the caller enumerates, and a blank term
         // yields an empty sequence.

@@ -19,6 +19,7 @@ public class JobExecutionCoordinator
     private readonly BackupExecutionService _execution;
     private readonly JobStateManager _stateManager;
     private readonly BackupRuntime _runtime;
+    private readonly DatabaseService _databaseService;
     private readonly ILogger<JobExecutionCoordinator> _logger;
 
     /// <summary>
@@ -32,11 +33,13 @@ public class JobExecutionCoordinator
         BackupExecutionService execution,
         JobStateManager stateManager,
         BackupRuntime runtime,
+        DatabaseService databaseService,
         ILogger<JobExecutionCoordinator> logger)
     {
         _execution = execution;
         _stateManager = stateManager;
         _runtime = runtime;
+        _databaseService = databaseService;
         _logger = logger;
     }
 
@@ -47,12 +50,11 @@ public class JobExecutionCoordinator
     {
         var semaphore = _locks.GetOrAdd(jobId, _ => new SemaphoreSlim(1, 1));
 
-        // A zero timeout makes a second request fail immediately instead of queueing behind the
-        // running one.
+        // A zero timeout makes a second request return immediately instead of queueing behind the
+        // running one; the running set's state is left as it is.
         if (!await semaphore.WaitAsync(0, token))
         {
             _logger.LogWarning("Job already running {jobId}", jobId);
-            _stateManager.SetFailed(jobId, "Already running");
             return;
         }
 
@@ -67,7 +69,10 @@ public class JobExecutionCoordinator
             _stateManager.SetRunning(jobId, jobType);
             _stateManager.SetProgress(jobId, 1, "Başlatılıyor...");
 
-            _runtime.StartJob(jobId, jobType);
+            var jobName = jobType == "database"
+                ? _databaseService.GetDatabaseJobById(jobId)?.JobName
+                : _databaseService.GetDocumentJobById(jobId)?.JobName;
+            _runtime.StartJob(jobId, jobName);
 
             var progress = new Progress<BackupProgressReport>(report =>
             {

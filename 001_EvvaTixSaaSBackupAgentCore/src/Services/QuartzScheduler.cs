@@ -38,11 +38,23 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
         }
     }
 
+    /// <summary>
+    /// Runs the triggered set, whose id is the job key, through the coordinator, so its state is
+    /// kept in job_states.
+    /// </summary>
     public class BackupWorkerJob : IJob
     {
+        private readonly JobExecutionCoordinator _coordinator;
+
+        public BackupWorkerJob(JobExecutionCoordinator coordinator)
+        {
+            _coordinator = coordinator;
+        }
+
         public async Task Execute(IJobExecutionContext context)
         {
             Console.WriteLine($"[INFO] Zamanlanmis görev tetiklendi: {DateTime.Now}");
+            await _coordinator.ExecuteAsync(Guid.Parse(context.JobDetail.Key.Name), context.MergedJobDataMap.GetString("jobType"), context.CancellationToken);
         }
     }
 }

@@ -1,4 +1,5 @@
 using EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
+using EvvaTix.SaaS.Backup.Agent.Core.Engine;
 using EvvaTix.SaaS.Backup.Agent.Core.Persistence;
 using EvvaTix.SaaS.Backup.Shared.Models;
 
@@ -7,10 +8,12 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services;
 public class RetentionService : IRetentionService
 {
     private readonly LocalDbContext _db;
+    private readonly ChunkReferenceManager _refs;
 
-    public RetentionService(LocalDbContext db)
+    public RetentionService(LocalDbContext db, ChunkReferenceManager refs)
     {
         _db = db;
+        _refs = refs;
     }
 
     /// <summary>
@@ -46,9 +49,11 @@ public class RetentionService : IRetentionService
 
         foreach (var version in toDelete)
         {
-            // Deletes only the database record; the removed versions are returned for the caller
-            // to act on.
+            // Deletes the database record and releases its chunk references; the removed versions
+            // are returned for the caller to act on.
             _db.BackupVersions.Delete(version.Id);
+            foreach (var hash in version.Chunks.Select(c => c.Hash).Distinct())
+                _refs.RemoveReference(hash);
         }
 
         return Task.FromResult(toDelete);

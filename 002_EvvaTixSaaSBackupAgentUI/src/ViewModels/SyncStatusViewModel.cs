@@ -148,22 +148,14 @@ public class SyncStatusViewModel : ViewModelBase
             Update("Veri parçalanıyor ve buluta akıtılıyor...", 65);
 
             // The snapshot is uploaded rather than the live database, so the bytes sent match the
-            // hash computed after the transfer. The key has the form "<clean name>-id-<lowercase
-            // device id>"; for example, name "Ofis PC" and id "ABC" give "ofis-pc-id-abc". Source
-            // and target bucket and key are the same.
+            // hash computed after the transfer. The chunks are stored under this tenant and device.
             using (var sourceStream = new FileStream(shadowFile, FileMode.Open, FileAccess.Read))
             {
-                // Object anahtarını cihaz adından üretiyoruz
-               var deviceBucket = ToSafeBucketName(_settings.DeviceFriendlyName) + "-id-" + _settings.DeviceId.ToLowerInvariant();
-
                 var result = await _transferEngine.TransferAsync(
-                    sourceStream: sourceStream,
-                    context: context,
-                    sourceBucket: "agent-databases",
-                    targetBucket: "agent-databases",
-                    sourceKey: deviceBucket, // Object anahtarı cihaza özel olsun
-                    targetKey: deviceBucket,
-                    backupType: "agentdb"
+                    sourceStream, context,
+                    _settings.TenantId, _settings.TenantIdentifier,
+                    _settings.DeviceId, _settings.DeviceFriendlyName,
+                    "agentdb"
                 );
 
                 if (result.IsSuccess)

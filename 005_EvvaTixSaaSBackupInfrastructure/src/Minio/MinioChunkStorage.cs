@@ -1,6 +1,5 @@
 using Amazon.S3.Model;
 using EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
-using EvvaTix.SaaS.Backup.Agent.Core.Common;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,7 +2,6 @@ using Amazon;
 using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
-using EvvaTix.SaaS.Backup.Agent.Core.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -180,9 +179,6 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
             var request = new ListObjectsV2Request
             {
                 BucketName = _bucketName,
-
-                // chunk ismi ile ara
-                Prefix = chunkHash
             };
 
             // Only the first page is read, up to the server's page limit.

@@ -36,16 +36,15 @@ public class ProcessRunner : IProcessRunner
             var stdoutTask = process.StandardOutput.ReadToEndAsync();
             var stderrTask = process.StandardError.ReadToEndAsync();
 
-            // Both tasks share the token, so cancellation surfaces as an exception from whichever
-            // completes first.
+            // Both tasks share the token, so a cancellation ends whichever completes first.
             var waitTask = process.WaitForExitAsync(token);
             var delayTask = Task.Delay(timeout, token);
 
             var completedTask = await Task.WhenAny(waitTask, delayTask);
 
-            // On timeout the whole process tree is killed, so tool children do not outlive the
-            // run.
-            if (completedTask == delayTask)
+            // On timeout or cancellation the whole process tree is killed, so tool children do not
+            // outlive the run.
+            if (completedTask == delayTask || token.IsCancellationRequested)
             {
                 try
                 {
@@ -57,10 +56,10 @@ public class ProcessRunner : IProcessRunner
                     // prevent crash
                 }
 
+                token.ThrowIfCancellationRequested();
                 throw new TimeoutException($"Process timeout.");
             }
 
-            // Awaited again to surface a cancellation exception from the wait task.
             await waitTask;
 
             // ✅ output okunduğundan emin ol

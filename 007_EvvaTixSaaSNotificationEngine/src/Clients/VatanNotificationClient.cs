@@ -21,7 +21,7 @@ namespace EvvaTix.SaaS.Notification.Engine.Clients
         {
             return PostAsync("api/sms/send", JsonContent.Create(new
             {
-                apiKey = settings.ApiKey,
+                apiKey = settings.SmsApiKey ?? settings.ApiKey,
                 sender = settings.Sender,
                 phones,
                 message

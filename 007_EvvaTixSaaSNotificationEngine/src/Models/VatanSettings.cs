@@ -6,6 +6,8 @@ namespace EvvaTix.SaaS.Notification.Engine.Models
     public class VatanSettings
     {
         public string ApiKey { get; set; }
+        /// <summary>The text channel's own key; where it is null the shared ApiKey serves.</summary>
+        public string SmsApiKey { get; set; }
         public string Sender { get; set; }
         public string WhatsAppPhone { get; set; }
         public string WhatsAppPassword { get; set; }

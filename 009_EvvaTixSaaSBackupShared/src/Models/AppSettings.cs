@@ -76,7 +76,7 @@ public class AppSettings
     public bool NotificationAddCancelLink { get; set; }
 
     // Ransomware detection: weights add up to a 0-100 score, entropy is in bits per byte (0-8).
-    public bool EnableRansomwareDetection { get; set; } = true;
+    public bool EnableRansomwareDetection { get; set; }
     public bool EnableAutoPanic { get; set; }
     public int MinFileSizeForDetectionKb { get; set; } = 4;
     public int MonitorWindowSize { get; set; } = 50;

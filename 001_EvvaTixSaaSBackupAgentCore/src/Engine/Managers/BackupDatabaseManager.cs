@@ -141,6 +141,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                         // unchunked even when chunking is enabled for the job.
                         transferContext.IsChunkingEnabled = job.IsChunkingEnabled &&
                             fileInfo.Length >= (long)job.ChunkThreshold * 1024 * 1024;
+                        transferContext.EstimatedChunkCount = (int)Math.Ceiling((double)fileInfo.Length / Chunker.ChunkSize);
 
                         // .bak dosyalarında sıkıştırma atlanır
                         if (fileInfo.Extension.Equals(".bak", StringComparison.OrdinalIgnoreCase))
@@ -237,9 +238,9 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
 
                 // 3) ARDINDAN AŞAMA: Retention & Garbage Collection
                 int keepCount = job.MaxVersionsToKeep <= 0 ? 5 : job.MaxVersionsToKeep;
-                // Retention runs even when some files failed. Its returned list of surviving
-                // versions is what the chunk collector uses to decide which remote chunks are
-                // still referenced, so retention must finish before collection starts.
+                // Retention runs even when some files failed. It releases the chunk references of
+                // the versions it removes, and the collector then deletes the chunks left with
+                // none, so retention must finish before collection starts.
                 var allRemainingVersions = await _retentionService.ApplyRetentionAsync(
                     job.Id, settings.TenantId, settings.DeviceId, keepCount);
 
@@ -262,6 +263,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                     FailedCount = resultSummary.FailedCount,
                     DurationSeconds = sw.Elapsed.TotalSeconds
                 });
+                UpdateJobStatus(job, resultSummary.FailedCount == 0 ? BackupJobStatus.Completed : BackupJobStatus.Warning, sw.Elapsed, resultSummary.TotalSizeByte, null);
 
                 // Returning from inside try still runs finally, so the dump files are deleted on
                 // success as well.
@@ -289,6 +291,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                     DurationSeconds = sw.Elapsed.TotalSeconds,
                     ErrorMessage = sec.Message
                 });
+                UpdateJobStatus(job, BackupJobStatus.Error, sw.Elapsed, 0, sec.Message);
 
                 // The returned summary has no StartTime, items or sizes, only the job name, one
                 // failure and the end time.
@@ -313,6 +316,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                     DurationSeconds = sw.Elapsed.TotalSeconds,
                     ErrorMessage = ex.Message
                 });
+                UpdateJobStatus(job, BackupJobStatus.Error, sw.Elapsed, 0, ex.Message);
 
                 return new BackupResultDto { JobName = job.JobName, FailedCount = 1, EndTime = DateTime.UtcNow };
             }
@@ -402,7 +406,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                     var result = await _detectionEngine.AnalyzeAsync(file);
                     scanResults.Add((file, result));
 
-                    if (result.Level == ThreatLevel.Malicious)
+                    if (result.Level == ThreatLevel.Dangerous)
                     {
                         throw new Security.SecurityException(
                             "SEC-RANSOMWARE-DETECTED",
@@ -516,6 +520,19 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             }
         }
 
+        /// <summary>
+        /// Writes the outcome of the run on the job document, as the database sets screen shows it.
+        /// </summary>
+        private void UpdateJobStatus(DatabaseJob job, BackupJobStatus status, TimeSpan duration, long size, string? error)
+        {
+            job.LastStatus = status;
+            job.LastDuration = duration;
+            job.LastBackupSize = size;
+            job.LastError = error;
+            job.LastRun = DateTime.UtcNow;
+            _dbService.UpsertJob(job);
+        }
+
         private async Task RunEarlyDetectionAsync(IEnumerable<string> backupFiles, BackupResultDto resultSummary, CancellationToken ct)
         {
             var settings = _dbService.GetSettings();
@@ -554,8 +571,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             var resultsList = scanResults.ToList();
             var summary = new ThreatSummary
             {
-                RansomwareFiles = resultsList.Where(x => x.result.Level == ThreatLevel.Malicious).Select(x => x.path).ToList(),
-                SuspiciousFiles = resultsList.Where(x => x.result.Level == ThreatLevel.Suspicious).Select(x => x.path).ToList()
+                RansomwareFiles = resultsList.Where(x => x.result.Level == ThreatLevel.Dangerous).Select(x => x.path).ToList(),
+                SuspiciousFiles = resultsList.Where(x => x.result.Level == ThreatLevel.Warning).Select(x => x.path).ToList()
             };
             summary.HasRansomware = summary.RansomwareFiles.Any();
             summary.HasSuspicious = summary.SuspiciousFiles.Any();

@@ -49,7 +49,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
         }
 
         /// <summary>
-        /// Only the first entry of SourcePaths is backed up; any further source paths are ignored.
+        /// Every entry of SourcePaths is backed up into one version.
         /// </summary>
         public async Task<BackupResultDto> ExecuteAsync(Guid jobId, IProgress<BackupProgressReport>? progress = null, CancellationToken ct = default)
         {
@@ -65,8 +65,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             // instead of being recorded as AttentionRequired.
             if (job == null) throw new Exception("Yedekleme görevi bulunamadı.");
 
-            string sourcePath = job.SourcePaths.FirstOrDefault();
-            if (string.IsNullOrEmpty(sourcePath)) throw new Exception("Kaynak yol tanımlanmamış.");
+            if (string.IsNullOrEmpty(job.SourcePaths.FirstOrDefault())) throw new Exception("Kaynak yol tanımlanmamış.");
 
             var resultSummary = new BackupResultDto
             {
@@ -76,10 +75,10 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
 
             // Runs before any version work; a SecurityException thrown here propagates to the
             // caller because it is outside the try.
-            await RunEarlyDetectionAsync(sourcePath, resultSummary, ct);
+            await RunEarlyDetectionAsync(job.SourcePaths, resultSummary, ct);
 
             // Latest non-deleted version for this job; when it exists the run counts as a resume
-            // and the record is updated rather than added.
+            // and the engine merges the files into its list.
             var latestVersion = _versionRepo.GetAll()
                 .Where(x => x.JobId == job.Id && !x.IsDeleted)
                 .OrderByDescending(x => x.CreatedAtUtc)
@@ -110,8 +109,11 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             try
             {
                 progress?.Report(new BackupProgressReport(5, "🔍 Dosyalar analiz ediliyor...", BackupJobStatus.Running));
-                var newVersion = await _backupEngine.BackupAsync(
-                    sourcePath, context, settings.TenantId, settings.TenantIdentifier, settings.DeviceId, settings.DeviceFriendlyName, "file", progress, latestVersion);
+                // Each source path adds its files to the version the previous one returned.
+                var newVersion = latestVersion;
+                foreach (var sourcePath in job.SourcePaths)
+                    newVersion = await _backupEngine.BackupAsync(
+                        sourcePath, context, settings.TenantId, settings.TenantIdentifier, settings.DeviceId, settings.DeviceFriendlyName, "file", progress, newVersion);
 
                 // Unlike the query above, this one also includes deleted versions, so the
                 // incremental base can be a version that is marked deleted.
@@ -132,6 +134,10 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 versionToSave.JobId = jobId;
                 versionToSave.TenantId = settings.TenantId;
                 versionToSave.DeviceId = settings.DeviceId;
+                versionToSave.JobName = job.JobName;
+                versionToSave.IsSuccessful = true;
+                versionToSave.TotalOriginalSize = versionToSave.TotalCompressedSize = versionToSave.Files.Sum(f => f.Size);
+                versionToSave.TotalChunks = versionToSave.Files.Sum(f => f.Chunks.Count);
 
                 List<BackupItemDetailDto> fileSummaries;
                 // A Local target needs no copy step, so every file is reported as successful
@@ -151,17 +157,10 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 resultSummary.FailedCount = fileSummaries.Count(x => !x.IsSuccess);
                 resultSummary.TotalSizeByte = fileSummaries.Sum(x => x.FileSize);
 
-                if (isResume)
-                {
-                    _versionRepo.Update(versionToSave);
-                }
-                else
-                {
-                    _versionRepo.Add(versionToSave);
-                }
+                _versionRepo.Add(versionToSave);
 
                 // A MaxVersionsToKeep of zero or below falls back to keeping the last 5 versions.
-                _retentionEngine.ApplyPolicy(new RetentionPolicy
+                _retentionEngine.ApplyPolicy(job.Id, new RetentionPolicy
                 {
                     KeepLastN = job.MaxVersionsToKeep > 0 ? job.MaxVersionsToKeep : 5
                 });
@@ -240,7 +239,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 if (ct.IsCancellationRequested) break;
 
                 string destPath = Path.Combine(job.DestinationPath, file.RelativePath);
-                string sourceChunkPath = Path.Combine(version.RootPath, file.RelativePath);
+                string sourceChunkPath = job.SourcePaths.Select(p => Path.Combine(p, file.RelativePath)).FirstOrDefault(File.Exists) ?? Path.Combine(version.RootPath, file.RelativePath);
 
                 string? destDir = Path.GetDirectoryName(destPath);
                 if (!string.IsNullOrEmpty(destDir) && !Directory.Exists(destDir))
@@ -307,7 +306,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             {
                 // Enumerating the share forces an access check, and UnauthorizedAccessException is
                 // turned into a readable error.
-                if (!Directory.Exists(path)) _ = Directory.EnumerateFileSystemEntries(path).Any();
+                if (Directory.Exists(path)) _ = Directory.EnumerateFileSystemEntries(path).Any();
             }
             catch (UnauthorizedAccessException) { throw new Exception($"❌ Windows ağ yetki hatası: {path}"); }
         }
@@ -349,12 +348,11 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
         /// Scans every file under the source and stops the backup when a threat is found and the
         /// user does not agree to go on.
         /// </summary>
-        private async Task RunEarlyDetectionAsync(string sourcePath, BackupResultDto resultSummary, CancellationToken ct)
+        private async Task RunEarlyDetectionAsync(IEnumerable<string> sourcePaths, BackupResultDto resultSummary, CancellationToken ct)
         {
-            if (!Directory.Exists(sourcePath)) return;
             var settings = _docService.GetSettings();
 
-            IEnumerable<string> allFiles = Directory.EnumerateFiles(sourcePath, "*", SearchOption.AllDirectories);
+            IEnumerable<string> allFiles = sourcePaths.Where(Directory.Exists).SelectMany(p => Directory.EnumerateFiles(p, "*", SearchOption.AllDirectories));
 
             var scanResults = new System.Collections.Concurrent.ConcurrentBag<(string filePath, DetectionResult result)>();
             // At least two scans run at once, or half the processor count when that is more.
@@ -382,8 +380,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             var summary = new ThreatSummary
             {
                 JobName = resultSummary.JobName,
-                RansomwareFiles = results.Where(x => x.result.Level == ThreatLevel.Malware).Select(x => x.filePath).ToList(),
-                SuspiciousFiles = results.Where(x => x.result.Level == ThreatLevel.Suspicious).Select(x => x.filePath).ToList()
+                RansomwareFiles = results.Where(x => x.result.Level == ThreatLevel.Dangerous).Select(x => x.filePath).ToList(),
+                SuspiciousFiles = results.Where(x => x.result.Level == ThreatLevel.Warning).Select(x => x.filePath).ToList()
             };
 
             summary.HasRansomware = summary.RansomwareFiles.Any();

@@ -149,7 +149,9 @@ public class Db2Provider : IDatabaseDiscoveryProvider, IBackupSource
                 TimeSpan.FromMinutes(30),
                 context.CancellationToken);
 
-            resultFiles.Add(context.WorkingDirectory);
+            // The image is the newest file the run left under the folder.
+            resultFiles.Add(new DirectoryInfo(context.WorkingDirectory).GetFiles("*", SearchOption.AllDirectories)
+                .OrderBy(f => f.LastWriteTimeUtc).Last().FullName);
         }
 
         return resultFiles;

@@ -129,7 +129,7 @@ public class FirebirdProvider : IDatabaseDiscoveryProvider, IBackupSource
             var backupPath = Path.Combine(context.WorkingDirectory, fileName);
 
             var arguments =
-                $"-b {QuoteArgument(_job.DatabasePath)} " +
+                $"-b {QuoteArgument($"{_job.ServerAddress}/{_job.Port}:{_job.DatabasePath}")} " +
                 $"{QuoteArgument(backupPath)} " +
                 $"-user {QuoteArgument(_job.Username)} " +
                 $"-password {QuoteArgument(_job.Password)}";

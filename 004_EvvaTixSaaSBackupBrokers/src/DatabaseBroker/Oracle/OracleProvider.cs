@@ -135,6 +135,13 @@ public class OracleProvider:IDatabaseDiscoveryProvider,IBackupSource
             ? $"(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST={_job.ServerAddress})(PORT={_job.Port}))(CONNECT_DATA=(SID={_job.Sid})))"
             : $"(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST={_job.ServerAddress})(PORT={_job.Port}))(CONNECT_DATA=(SERVICE_NAME={_job.ServiceName})))";
 
+        // expdp writes into the server's DATA_PUMP_DIR, so the dumps are returned from there.
+        await using var connection = new OracleConnection(_connectionString);
+        await connection.OpenAsync();
+        await using var command = new OracleCommand("SELECT DIRECTORY_PATH FROM ALL_DIRECTORIES WHERE DIRECTORY_NAME = :name", connection);
+        command.Parameters.Add(new OracleParameter("name", "DATA_PUMP_DIR"));
+        string dataPumpDir = (string)await command.ExecuteScalarAsync();
+
         foreach (var database in context.DatabaseNames)
         {
             string timestamp = DateTime.UtcNow.ToString("yyyyMMdd_HHmmss");
@@ -159,7 +166,7 @@ public class OracleProvider:IDatabaseDiscoveryProvider,IBackupSource
                 throw new Exception($"Oracle backup başarısız: {ex.Message}", ex);
             }
 
-            resultFiles.Add(Path.Combine(context.WorkingDirectory, dumpFile));
+            resultFiles.Add(Path.Combine(dataPumpDir, dumpFile));
         }
 
         return resultFiles;

@@ -29,6 +29,7 @@ public class VatanSettingsMapper : ISettingsMapper
         return new VatanSettings
         {
             ApiKey = settings.NotificationWhatsAppVatanApiKey,
+            SmsApiKey = settings.NotificationSmsVatanApiKey,
             Sender = settings.NotificationSmsVatanSender ?? "DEFAULT",
 
             // WhatsApp

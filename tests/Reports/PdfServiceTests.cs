@@ -1,14 +1,16 @@
 using System.Diagnostics;
+using EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
+using EvvaTix.SaaS.Backup.Infrastructure.Services;
 using EvvaTix.SaaS.Backup.Shared.Dtos;
 using EvvaTix.SaaS.Backup.Shared.Models;
-using EvvaTix.SaaS.Backup.Shared.Reports;
-using QuestPDF.Fluent;
 using Xunit;
 
 namespace EvvaTix.SaaS.Backup.Tests.Reports;
 
-public class ReportDocumentTests
+public class PdfServiceTests
 {
+    private readonly IPdfService _pdf = new PdfService();
+
     /// <summary>Checks the bytes are a PDF and returns its text as pdftotext (poppler-utils) reads it.</summary>
     private static string ReadText(byte[] pdf)
     {
@@ -32,7 +34,7 @@ public class ReportDocumentTests
             PlannedExecutionTime = new DateTime(2026, 3, 1, 2, 0, 0), DetectedAt = new DateTime(2026, 3, 1, 4, 15, 0)
         }).ToList();
 
-        var text = ReadText(new PassedJobsReportDocument(jobs).GeneratePdf());
+        var text = ReadText(_pdf.GeneratePassedJobsReport(jobs));
 
         Assert.Contains("Gece Yedeği Şube 24", text);
         Assert.Contains("Sayfa 1 / 2", text);
@@ -53,7 +55,7 @@ public class ReportDocumentTests
             }
         };
 
-        var text = ReadText(new BackupReportDocument(model).GeneratePdf());
+        var text = ReadText(_pdf.GenerateBackupReport(model));
 
         Assert.Contains("Muhasebe Günlük", text);
         Assert.Contains("Toplam Boyut: 3 MB", text);
@@ -69,7 +71,7 @@ public class ReportDocumentTests
             JobName = "Belgeler Haftalık", RansomwareFiles = { "/veri/fatura.pdf.locked" }, SuspiciousFiles = { "/veri/rapor.docx" }, HasRansomware = true, HasSuspicious = true
         };
 
-        var text = ReadText(new ThreatReportDocument(summary).GeneratePdf());
+        var text = ReadText(_pdf.GenerateThreatReport(summary));
 
         Assert.Contains("Belgeler Haftalık", text);
         Assert.Contains("FİDYE YAZILIMI TESPİT EDİLDİ", text);
