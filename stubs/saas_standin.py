@@ -9,15 +9,19 @@ stderr) and answered 200.
 The product's SaaS API (used by AgentIdentityService, the start-up device checks,
 NotificationPublisher and SaaSClient): an agent registers with one of the --api-key keys and gets
 its tenant (derived from the key, so stable), a new agent token for its device (kept in memory),
-the S3 server's address and keys, and the tenant's settings (--setting NAME=VALUE overrides the
-defaults in SETTINGS). Device status answers by the Bearer token; --revoked and --force-upgrade
-mark devices. check-hash and quota look at the tenant's objects (TENANT/...) in the S3 server.
-Published results are recorded like the messages. GET /ip answers the caller's address as plain
-text, as api.ipify.org does.
+the S3 server's address and keys (the tenant's bucket, named by its identifier, is created there),
+and the tenant's settings (--setting NAME=VALUE overrides the defaults in SETTINGS). Device status
+answers by the Bearer token; --revoked and --force-upgrade mark devices. check-hash and quota look
+at the tenant's objects (TENANT/...) in the S3 server. Published results are recorded like the
+messages. GET /ip answers the caller's address as plain text, as api.ipify.org does.
+
+Updates (used by the UI's UpdateService at the registration's applicationUpdateUrl, /updates):
+--updates DIR holds one folder per version with that version's program files. GET /updates/latest
+answers the highest version name as text; GET /updates/{version} answers that folder as a zip.
 
 Routes are added with the @route(method, path) decorator ({name} in the path matches one segment);
 a handler takes the request's form (JSON object or multipart fields), the request and the path's
-names, and returns (status, answer object, or text).
+names, and returns (status, answer object, text, or bytes sent as a zip).
 
     python3 stubs/saas_standin.py --port 5070 --record /tmp/vatan.jsonl \
         --api-key 11111111-1111-1111-1111-111111111111 --s3-endpoint http://127.0.0.1:5055
@@ -27,13 +31,16 @@ import base64
 import email
 import email.policy
 import hashlib
+import io
 import json
+import os
 import re
 import secrets
 import sys
 import threading
 import urllib.parse
 import uuid
+import zipfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 import boto3
@@ -120,6 +127,7 @@ def register(form, req):
     TOKENS[form.get("deviceId")] = token = secrets.token_urlsafe(32)
     record({"route": "register-agent", **{k: v for k, v in form.items() if k != "apiKey"}})
     derive = lambda what: hashlib.sha256(f"{what}:{key}".encode()).hexdigest()
+    s3().create_bucket(Bucket="tenant-" + tenant[:8])
     return 200, {**SETTINGS, "tenantId": tenant, "tenantIdentifier": "tenant-" + tenant[:8], "agentToken": token,
                  "message": None, "cloudEndpoint": _args.s3_endpoint, "accessKey": _args.s3_access_key,
                  "secretKey": _args.s3_secret_key, "applicationUpdateUrl": f"http://{req.headers['Host']}/updates",
@@ -155,12 +163,16 @@ route("POST", "/api/v1/Messaging/publish-backup-result")(publish("publish-backup
 route("POST", "/api/v1/Messaging/publish-threat-result")(publish("publish-threat-result"))
 
 
+def s3():
+    return boto3.client("s3", endpoint_url=_args.s3_endpoint, region_name="us-east-1",
+                        aws_access_key_id=_args.s3_access_key, aws_secret_access_key=_args.s3_secret_key)
+
+
 def tenant_objects(tenant):
     """Every object under TENANT/ in every bucket of the S3 server."""
-    s3 = boto3.client("s3", endpoint_url=_args.s3_endpoint, region_name="us-east-1",
-                      aws_access_key_id=_args.s3_access_key, aws_secret_access_key=_args.s3_secret_key)
-    for bucket in s3.list_buckets()["Buckets"]:
-        for page in s3.get_paginator("list_objects_v2").paginate(Bucket=bucket["Name"], Prefix=tenant + "/"):
+    client = s3()
+    for bucket in client.list_buckets()["Buckets"]:
+        for page in client.get_paginator("list_objects_v2").paginate(Bucket=bucket["Name"], Prefix=tenant + "/"):
             yield from page.get("Contents", [])
 
 
@@ -185,6 +197,29 @@ def quota(tenant):
 
 
 route("GET", "/ip")(lambda form, req: (200, req.client_address[0]))
+
+
+def versions():
+    root = _args.updates
+    return [v for v in os.listdir(root) if os.path.isdir(os.path.join(root, v))] if root and os.path.isdir(root) else []
+
+
+@route("GET", "/updates/latest")
+def latest(form, req):
+    found = versions()
+    return (200, max(found, key=lambda v: tuple(map(int, v.split("."))))) if found else (404, "Sürüm yok.")
+
+
+@route("GET", "/updates/{version}")
+def package(form, req, version):
+    if version not in versions():
+        return 404, "Sürüm yok."
+    folder, data = os.path.join(_args.updates, version), io.BytesIO()
+    with zipfile.ZipFile(data, "w") as z:
+        for root, _, files in os.walk(folder):
+            for f in files:
+                z.write(os.path.join(root, f), os.path.relpath(os.path.join(root, f), folder))
+    return 200, data.getvalue()
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -214,10 +249,11 @@ class Handler(BaseHTTPRequestHandler):
         return body
 
     def _answer(self, status, obj):
-        text = isinstance(obj, str)
-        data = (obj if text else json.dumps(obj, ensure_ascii=False)).encode("utf-8")
+        text, raw = isinstance(obj, str), isinstance(obj, bytes)
+        data = obj if raw else (obj if text else json.dumps(obj, ensure_ascii=False)).encode("utf-8")
         self.send_response(status)
-        self.send_header("Content-Type", ("text/plain" if text else "application/json") + "; charset=utf-8")
+        self.send_header("Content-Type", "application/zip" if raw else
+                         ("text/plain" if text else "application/json") + "; charset=utf-8")
         self.send_header("Content-Length", str(len(data)))
         self.end_headers()
         self.wfile.write(data)
@@ -239,6 +275,7 @@ if __name__ == "__main__":
     parser.add_argument("--quota-bytes", type=int, default=10 * 2**30, help="each tenant's storage quota")
     parser.add_argument("--setting", action="append", default=[], metavar="NAME=VALUE",
                         help="overrides one of SETTINGS in the registration answer; repeatable")
+    parser.add_argument("--updates", help="folder of update packages, one folder per version")
     _args = parser.parse_args()
     for name, value in (s.split("=", 1) for s in _args.setting):
         kind = type(SETTINGS[name])

@@ -1,7 +1,10 @@
 using System;
+using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
+using EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
+using EvvaTix.SaaS.Backup.Agent.Core.Security;
 using EvvaTix.SaaS.Backup.Agent.UI.Services;
 using EvvaTix.SaaS.Backup.Agent.UI.ViewModels;
 using EvvaTix.SaaS.Backup.Agent.UI.Views;
@@ -24,11 +27,31 @@ public partial class App : Application
 
     public override void OnFrameworkInitializationCompleted()
     {
-        // The agent's services, then the window program's own: the dialogs, the update services and
-        // one instance of each page, so a page keeps its state between visits.
-        ServiceProvider = new ServiceCollection()
+        ServiceProvider = Services().BuildServiceProvider();
+
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            desktop.MainWindow = new MainWindow
+            {
+                DataContext = ServiceProvider.GetRequiredService<MainWindowViewModel>()
+            };
+            _ = CheckDeviceAsync(desktop);
+        }
+
+        base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>
+    /// The agent's services, then the window program's own: the dialogs, the update services, the
+    /// start-up device check and one instance of each page, so a page keeps its state between visits.
+    /// </summary>
+    public static IServiceCollection Services() =>
+        new ServiceCollection()
             .AddChronoBackupAgent()
             .AddSingleton<IDialogService, DialogService>()
+            // Registered after the agent's silent one, so the window program asks the user.
+            .AddSingleton<IUserDecisionService, ThreatDialogDecisionService>()
+            .AddSingleton<AgentStartupSecurityService>()
             .AddSingleton<UpdateService>()
             .AddSingleton<UpdateOrchestrator>()
             .AddSingleton<UpdateSuccessService>()
@@ -43,18 +66,27 @@ public partial class App : Application
             .AddSingleton<SettingsViewModel>()
             .AddSingleton<SyncStatusViewModel>()
             .AddSingleton<AboutViewModel>()
-            .AddSingleton<MainWindowViewModel>()
-            .BuildServiceProvider();
+            .AddSingleton<MainWindowViewModel>();
 
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+    /// <summary>
+    /// The start-up device check: a revoked, unauthorized or must-upgrade device is told why and the
+    /// program ends; any other failure (server or network unreachable) lets it run offline.
+    /// </summary>
+    private static async Task CheckDeviceAsync(IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        try
         {
-            desktop.MainWindow = new MainWindow
-            {
-                DataContext = ServiceProvider.GetRequiredService<MainWindowViewModel>()
-            };
+            await ServiceProvider!.GetRequiredService<AgentStartupSecurityService>().CheckAsync();
         }
-
-        base.OnFrameworkInitializationCompleted();
+        catch (SecurityException ex)
+        {
+            await ServiceProvider!.GetRequiredService<IDialogService>().ShowErrorAsync("Güvenlik Uyarısı", ex.Message);
+            desktop.Shutdown();
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Device check skipped, running offline: {ex.Message}");
+        }
     }
 
     private static MainWindow? Main =>

@@ -16,7 +16,8 @@ class Program
     public static void Main(string[] args)
     {
         // Both the service start and the UI run sit in one try block. A failure starting the
-        // service skips the UI, and any exception is only written to the console.
+        // service skips the UI, and any exception is written to the console; a failed start of a
+        // version the updater just installed counts against it and rolls back.
         try
         {
             // Embedded UI ise Arka Planda Ajanı Uyandır
@@ -28,6 +29,7 @@ class Program
         catch (Exception ex)
         {
             Console.WriteLine($"Startup Error: {ex}");
+            new Services.UpdateSuccessService().MarkFailure();
         }
     }
 

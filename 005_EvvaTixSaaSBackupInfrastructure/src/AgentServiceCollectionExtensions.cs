@@ -38,17 +38,23 @@ public static class AgentServiceCollectionExtensions
         services.AddSingleton(_ => new LocalDbContext());
         services.AddSingleton<DatabaseService>();
 
-        // The chunk storage is built once from the stored settings; the bucket is the tenant that
-        // registration gave. A device that is not registered yet has no endpoint, and the S3 client
+        // The chunk storage's uploader is built from the stored settings, and built again when
+        // registration stores another endpoint, keys or bucket (the tenant); the storage asks for it
+        // at each call. A device that is not registered yet has no endpoint, and the S3 client
         // cannot be built without one, so the loopback address stands in: the window opens, and
-        // transfers fail until registration has stored the real endpoint (read at the next start).
-        services.AddSingleton(sp =>
+        // transfers fail until registration has stored the real endpoint.
+        Tuple<string, MinioUploader>? built = null;
+        services.AddTransient(sp =>
         {
             var settings = sp.GetRequiredService<DatabaseService>().GetSettings();
             var endpoint = string.IsNullOrEmpty(settings.CloudEndpoint) ? "http://127.0.0.1" : settings.CloudEndpoint;
-            return new MinioUploader(settings.CloudAccessKey, settings.CloudSecretKey, endpoint, settings.TenantIdentifier);
+            var key = string.Join('|', endpoint, settings.CloudAccessKey, settings.CloudSecretKey, settings.TenantIdentifier);
+            var current = built;
+            if (current?.Item1 != key)
+                built = current = Tuple.Create(key, new MinioUploader(settings.CloudAccessKey, settings.CloudSecretKey, endpoint, settings.TenantIdentifier));
+            return current.Item2;
         });
-        services.AddSingleton<IChunkStorage, MinioChunkStorage>();
+        services.AddSingleton<IChunkStorage>(sp => new MinioChunkStorage(() => sp.GetRequiredService<MinioUploader>()));
 
         services.AddSingleton<Chunker>();
         services.AddSingleton<ITransferEngine, TransferEngine>();

@@ -23,7 +23,7 @@ public static class Program
     /// </summary>
     public static IServiceCollection AddAgentService(this IServiceCollection services)
     {
-        services.AddLogging(b => b.AddSimpleConsole(o => o.TimestampFormat = "yyyy-MM-dd HH:mm:ss "));
+        services.AddLogging(b => b.AddSimpleConsole(o => o.TimestampFormat = "yyyy-MM-dd HH:mm:ss ").AddFilter("System.Net.Http", LogLevel.Warning));
         services.AddSingleton<IQuartzSchedulerService, QuartzSchedulerService>();
         services.AddTransient<BackupWorkerJob>();
         services.AddHttpClient<AgentHeartbeatService>();

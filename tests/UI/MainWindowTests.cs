@@ -34,13 +34,13 @@ public class MainWindowTests
         var window = new MainWindow { DataContext = vm };
         window.Show();
 
-        // File sets, database sets, storage explorer, settings and about join when their views exist.
-        foreach (var page in new[] { "Reports", "ActiveJobs", "PassedJobs", "Registration", "SyncStatus", "Dashboard" })
+        // The file sets page is DocumentSetsView.
+        foreach (var page in new[] { "Reports", "ActiveJobs", "PassedJobs", "Registration", "Settings", "SyncStatus", "FileSets", "DatabaseSets", "StorageExplorer", "About", "Dashboard" })
         {
             vm.NavigateCommand.Execute(page).Subscribe();
             Dispatcher.UIThread.RunJobs();
             var host = window.GetVisualDescendants().OfType<ContentControl>().Single(c => c.Content == vm.CurrentPage);
-            Assert.Equal(page + "View", host.Presenter!.Child!.GetType().Name);
+            Assert.Equal((page == "FileSets" ? "DocumentSets" : page) + "View", host.Presenter!.Child!.GetType().Name);
         }
     }
 }

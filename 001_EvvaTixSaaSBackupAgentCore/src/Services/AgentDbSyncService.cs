@@ -56,14 +56,16 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
                     return new AgentSyncResult(IsSuccess: true, Message: "Veritabanı zaten güncel.", Hash: currentHash);
                 }
 
-                if (!Directory.Exists(options.ShadowCopyPath))
+                // Without a configured folder the shadow copies go to the context's default.
+                string shadowDir = string.IsNullOrEmpty(options.ShadowCopyPath) ? _context.ShadowCopyPath : options.ShadowCopyPath;
+                if (!Directory.Exists(shadowDir))
                 {
-                    Directory.CreateDirectory(options.ShadowCopyPath);
+                    Directory.CreateDirectory(shadowDir);
                 }
 
                 // The name is precise only to the minute, so syncs within the same minute reuse
                 // and overwrite one shadow file.
-                shadowPath = Path.Combine(options.ShadowCopyPath, $"agent_db_sync_{DateTime.UtcNow:yyyyMMdd_HHmm}.tmp");
+                shadowPath = Path.Combine(shadowDir, $"agent_db_sync_{DateTime.UtcNow:yyyyMMdd_HHmm}.tmp");
                 // Uploading from a copy leaves the live database free while the transfer runs.
                 File.Copy(sourceDbPath, shadowPath, overwrite: true);
 

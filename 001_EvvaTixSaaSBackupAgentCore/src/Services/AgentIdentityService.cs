@@ -38,7 +38,7 @@ public class AgentIdentityService : IAgentIdentityService
 
     /// <summary>
     /// Returns the stored settings when they are already verified; otherwise registers with up to 5
-    /// attempts and throws once all of them fail.
+    /// attempts and throws once all of them fail, or at once when the server refuses the request.
     /// </summary>
     public async Task<AppSettings> EnsureRegisteredAsync(CancellationToken token)
     {
@@ -75,8 +75,10 @@ public class AgentIdentityService : IAgentIdentityService
                 Console.WriteLine($"Agent register attempt #{attempt}");
 
                 var response = await _http.PostAsJsonAsync(url, request, token);
-                // Any non-success status throws here and is retried like a network failure,
-                // including a rejected key.
+                // A refused request is not retried: the server's reason is thrown at once. Any
+                // other non-success status throws here and is retried like a network failure.
+                if (response.StatusCode is HttpStatusCode.BadRequest or HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
+                    throw new UnauthorizedAccessException("Kayıt Reddedildi: " + await response.Content.ReadAsStringAsync(token));
                 response.EnsureSuccessStatusCode();
 
                 var result = await response.Content.ReadFromJsonAsync<RegisterResponse>(token);
@@ -89,7 +91,7 @@ public class AgentIdentityService : IAgentIdentityService
                 _databaseService.SaveSettings(settings);
                 return settings;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not UnauthorizedAccessException)
             {
                 Console.WriteLine("Register error: " + ex.Message);
             }

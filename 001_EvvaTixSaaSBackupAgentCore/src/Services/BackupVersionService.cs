@@ -236,9 +236,9 @@ public class BackupVersionService
         if (version == null)
             return;
 
-        // Only the version's own Chunks are released here; chunks listed under its Files entries
-        // are not touched by this loop.
-        foreach (var chunk in version.Chunks)
+        // The version's own Chunks (a dump) are released, and the chunks of its Files entries, each
+        // file's hashes once as its transfer added them.
+        foreach (var chunk in version.Chunks.Concat(version.Files.SelectMany(f => f.Chunks.DistinctBy(c => c.Hash))))
         {
             _refs.RemoveReference(chunk.Hash);
         }

@@ -24,8 +24,8 @@ public class JobStateManager
     public void SetRunning(Guid jobId, string jobType)
     {
         var state = GetOrCreate(jobId, jobType);
-        // A started job is marked Pending with progress 1 rather than Running.
-        state.Status = BackupJobStatus.Pending;
+        // A started job is marked Running with progress 1.
+        state.Status = BackupJobStatus.Running;
         state.IsRunning = true;
         state.Progress = 1;
         state.Message = "Başlatılıyor...";

@@ -34,9 +34,9 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
 
             foreach (var job in activeJobs)
             {
-                // The deadline is today's UTC midnight plus the job's start time, so a 02:30 start
-                // means 02:30 UTC today.
-                var todayDeadlineUtc = DateTime.UtcNow.Date + job.StartTime;
+                // The start time is local, as PlannedExecutionTime below: a 02:30 start means 02:30
+                // today on this machine's clock, turned to UTC to compare with the versions.
+                var todayDeadlineUtc = (DateTime.Now.Date + job.StartTime).ToUniversalTime();
 
                 // Eğer saat henüz gelmediyse, planlanan görevi geçmişe düşürme.
                 if (now < todayDeadlineUtc) continue;

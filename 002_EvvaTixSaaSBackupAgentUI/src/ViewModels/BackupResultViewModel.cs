@@ -40,6 +40,7 @@ public class BackupResultViewModel : ViewModelBase
         _notificationPublisher = notificationPublisher;
         _databaseService = databaseService;
         _notificationService = notificationService;
+        JobName = result.JobName;
         Items = new ObservableCollection<BackupItemDetailDto>(result.Items);
 
         PrintResultCommand = ReactiveCommand.CreateFromTask(ExecutePrintAsync);
@@ -47,7 +48,10 @@ public class BackupResultViewModel : ViewModelBase
         WhatsAppResultCommand = ReactiveCommand.CreateFromTask(ExecuteWhatsAppAsync);
     }
 
-    public string JobName => _result.JobName;
+    /// <summary>
+    /// The name the result came with, kept apart from the result, whose name the e-mail prefixes.
+    /// </summary>
+    public string JobName { get; }
     public int TotalItems => _result.TotalItems;
     public int SuccessCount => _result.SuccessCount;
     public int FailedCount => _result.FailedCount;
@@ -133,11 +137,12 @@ public class BackupResultViewModel : ViewModelBase
             _result.PdfContent = pdfBytes;
 
             var status = HasAnyError ? "⚠️ [HATA] " : "✅ [OK] ";
-            // This rewrites the name on the shared result, so JobName and any later report or
-            // message read the prefixed value.
+            // The prefixed name goes to the publisher only: it is built from the kept JobName and
+            // the result gets its own name back after the send.
             _result.JobName = status + " " + this.JobName;
 
             var success = await _notificationPublisher.PublishResultAsync(_result);
+            _result.JobName = JobName;
 
             if (!success)
             {

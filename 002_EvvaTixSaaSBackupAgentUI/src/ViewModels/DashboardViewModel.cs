@@ -512,6 +512,11 @@ public class DashboardViewModel : ViewModelBase, IDisposable
     {
         _statusTimer?.Stop();
     }
+
+    public override void Activate()
+    {
+        _statusTimer?.Start();
+    }
 }
 
 public class RecentJobModel

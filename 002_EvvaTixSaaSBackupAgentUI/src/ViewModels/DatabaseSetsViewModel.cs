@@ -334,25 +334,14 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                     this.RaisePropertyChanged(nameof(IsWindowsAuthSupported));
                 });
 
-            // Automatically update Port when DatabaseType changes within the selected job
+            // The engine shown follows the selected job's, set on the field so the defaults of the
+            // DatabaseType setter (the port among them) apply only when the user picks an engine.
             this.WhenAnyValue(x => x.SelectedJob.DatabaseType)
                 .Subscribe(type =>
                 {
                     if (SelectedJob == null) return;
-                    // Runs whenever SelectedJob.DatabaseType changes and fills Port from this
-                    // table, with 0 for types not listed. The DatabaseType setter above keeps its
-                    // own port table, so the two must list the same ports.
-                    SelectedJob.Port = type switch
-                    {
-                        DatabaseType.SqlServer => 1433,
-                        DatabaseType.PostgreSql => 5432,
-                        DatabaseType.MySql => 3306,
-                        DatabaseType.Oracle => 1521,
-                        DatabaseType.Db2 => 50000,
-                        DatabaseType.Firebird => 3050,
-                        _ => 0
-                    };
-                    this.RaisePropertyChanged(nameof(SelectedJob));
+                    _databaseType = type;
+                    this.RaisePropertyChanged(nameof(DatabaseType));
                 });
             _backupDatabaseManager = backupDatabaseManager;
         }
@@ -490,6 +479,12 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                 StatusMessage = result.FailedCount > 0 ? "⚠\uFE0F Yedekleme hatalarla tamamlandı." : "✅ Yedekleme başarıyla tamamlandı.";
                 ProgressText = StatusMessage;
 
+                // The manager stored the run's status on the set; the list is reloaded so the
+                // screen shows the stored last run and status.
+                var ranId = SelectedJob.Id;
+                LoadJobsFromDb();
+                SelectedJob = DatabaseJobs.FirstOrDefault(x => x.Id == ranId);
+
                 await Dispatcher.UIThread.InvokeAsync(() =>
                 {
                     var resultVM = new BackupResultViewModel(result, _pdfService, _notificationPublisher, _databaseService, _notificationService);
@@ -570,6 +565,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                     ServiceName = j.ServiceName,
                     DatabasePath = j.DatabasePath,
                     MaintenanceDb = j.MaintenanceDb,
+                    Db2Instance = j.Db2Instance,
                     UseSsl = j.UseSsl,
                     LastRun = j.LastRun,
                     LastStatus = j.LastStatus,
@@ -692,13 +688,18 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                     DatabaseJobs.Add(SelectedJob);
                 }
 
+                // The saved days become the set's stored days, which the next selection ticks.
+                SelectedJob.SelectedDaysOfWeek = jobToSave.SelectedDaysOfWeek;
                 IsEditMode = false;
                 _previousSelectedJob = null;
                 // A fresh snapshot, so a later cancel returns to the values just saved.
                 _originalValues = SelectedJob.Clone();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A refused write, such as a second set with the same name, leaves the set in edit
+                // mode and tells the user why.
+                await _dialogService.ShowErrorAsync("Kayıt Hatası", $"Set kaydedilemedi.\nDetay: {ex.Message}", 450, 150);
             }
             finally
             {

@@ -254,9 +254,16 @@ public class DocumentSetsViewModel : ViewModelBase
 
             var resultDto = await _fileBackupManager.ExecuteAsync(SelectedJob.Id, progress, ct);
 
-            ProgressText = "✅ Dosya yedekleme başarıyla tamamlandı.";
-            StatusMessage = "✅ Dosya yedekleme başarıyla tamamlandı.";
+            // A non-zero FailedCount turns the message into a warning, as on the database screen.
+            StatusMessage = resultDto.FailedCount > 0 ? "⚠\uFE0F Dosya yedekleme hatalarla tamamlandı." : "✅ Dosya yedekleme başarıyla tamamlandı.";
+            ProgressText = StatusMessage;
             BackupProgress = 100;
+
+            // The manager stored the run's status on the set; the list is reloaded so the screen
+            // shows the stored last run and status.
+            var ranId = SelectedJob.Id;
+            LoadJobsFromDb();
+            SelectedJob = DocumentJobs.FirstOrDefault(x => x.Id == ranId);
 
             await Dispatcher.UIThread.InvokeAsync(() =>
             {
@@ -290,13 +297,13 @@ public class DocumentSetsViewModel : ViewModelBase
         }
         catch (OperationCanceledException)
         {
-            ProgressText = "🛑 İşlem durduruldu.";
+            StatusMessage = "🛑 İşlem durduruldu.";
             ProgressText = StatusMessage;
             BackupProgress = 0;
         }
         catch (Exception ex)
         {
-            ProgressText = $"❌ Kritik Hata: {ex.Message}";
+            StatusMessage = $"❌ Kritik Hata: {ex.Message}";
             ProgressText = StatusMessage;
             BackupProgress = 0;
 
@@ -449,28 +456,29 @@ public class DocumentSetsViewModel : ViewModelBase
                 using var dbContext = new LocalDbContext();
                 var collection = dbContext.DocumentJobs;
 
-                // Upsert: an existing id is updated and an unknown id is inserted. Each write
+                // Upsert: an existing id is updated and an unknown id is inserted. The write
                 // opens and disposes its own context off the UI thread.
                 var existing = collection.FindById(jobToSave.Id);
                 if (existing != null) collection.Update(jobToSave);
                 else collection.Insert(jobToSave);
             });
 
-            await Task.Run(() =>
-            {
-                using var dbContext = new LocalDbContext();
-                var collection = dbContext.DocumentJobs;
+            // A new set joins the list on its first save; the saved days become the set's stored
+            // days, which the next selection ticks.
+            if (!DocumentJobs.Contains(SelectedJob)) DocumentJobs.Add(SelectedJob);
+            SelectedJob.SelectedDaysOfWeek = jobToSave.SelectedDaysOfWeek;
 
-                var existing = collection.FindById(jobToSave.Id);
-                if (existing != null) collection.Update(jobToSave);
-                else collection.Insert(jobToSave);
-            });
-
-            // Cleared after the writes. The snapshot is refreshed so a later cancel returns to the
+            // Cleared after the write. The snapshot is refreshed so a later cancel returns to the
             // saved values.
             IsEditMode = false;
             _previousSelectedJob = null;
             _originalValues = SelectedJob.Clone();
+        }
+        catch (Exception ex)
+        {
+            // A refused write, such as a second set with the same name, leaves the set in edit
+            // mode and tells the user why.
+            await _dialogService.ShowErrorAsync("Kayıt Hatası", $"Set kaydedilemedi.\nDetay: {ex.Message}", 450, 150);
         }
         finally
         {

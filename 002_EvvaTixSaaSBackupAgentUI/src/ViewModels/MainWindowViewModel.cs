@@ -42,8 +42,9 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
         public AppSettings Settings => _dbService.GetSettings();
 
         /// <summary>
-        /// Order matters: the old page is deactivated and disposed before the swap, and the new
-        /// page is activated only after the change is raised. Assigning the same page returns
+        /// Order matters: the old page is deactivated before the swap, and the new page is activated
+        /// only after the change is raised. Pages are not disposed: the same instance is shown
+        /// again on the next visit. Assigning the same page returns
         /// early, so it is not re-activated.
         /// </summary>
         public ViewModelBase CurrentPage
@@ -54,7 +55,6 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                 if (_currentPage == value) return;
                 
                 _currentPage?.Deactivate();
-                (_currentPage as IDisposable)?.Dispose();
                 
                 this.RaiseAndSetIfChanged(ref _currentPage, value);
                 
@@ -153,7 +153,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
         {
              try 
              {
-                 await _updateService.CheckAsync();
+                 if (!await _updateService.CheckAsync()) return;
 
                  // The confirmation dialog must be shown on the UI thread. The update runs only if
                  // the user confirms.

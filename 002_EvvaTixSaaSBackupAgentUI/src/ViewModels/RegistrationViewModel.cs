@@ -233,7 +233,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
         public ReactiveCommand<Unit, Unit> UpdateLocalSettingsCommand { get; }
         #endregion
         /// <summary>
-        /// Assigned only in the constructor and never null afterwards.
+        /// Assigned in the constructor and again each time the view appears; never null.
         /// </summary>
         private AppSettings _currentSettings;
         /// <summary>
@@ -267,16 +267,17 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
         /// </summary>
         private async void InitializeViewModel()
         {
-            DeviceId = GetMachineId();
-            DeviceFriendlyName = Environment.MachineName;
+            // The stored record first, so a device keeps its id and name; only a new device gets
+            // an id (its name defaults to the machine name).
             LoadSettingsToUI();
+            DeviceId = GetMachineId();
             await CheckConnectivityAndFetchIpAsync();
         }
 
         /// <summary>
         /// Writes the backing fields directly so the setters neither copy each value back into
         /// _currentSettings nor raise one notification per field. The notifications are raised
-        /// together at the end. AppVersion and StatusMessage are not reloaded here.
+        /// together at the end. StatusMessage is not reloaded here.
         /// </summary>
         private void LoadSettingsToUI()
         {
@@ -290,6 +291,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
             _userEmail = _currentSettings.UserEmail;
             _userPhone = _currentSettings.UserPhone;
             _agentToken = _currentSettings.AgentToken;
+            _appVersion = _currentSettings.ApplicationVersion;
             _isApiVerified = _currentSettings.IsApiVerified;
 
             _defaultFileRetentionDays = _currentSettings.DefaultFileRetentionDays;
@@ -298,9 +300,11 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
             _enforceStrongPassword = _currentSettings.EnforceStrongPassword;
             _passwordExpiryDays = _currentSettings.PasswordExpiryDays;
             NotifyAllProperties();
-            // A null property name tells bindings that every property changed. This also reaches
-            // TenantId, DeviceId and DeviceIpAddress, which NotifyAllProperties does not list.
-            this.RaisePropertyChanged(null);
+            // ReactiveUI drops a null property name, so TenantId, DeviceId and DeviceIpAddress,
+            // which NotifyAllProperties does not list, are raised here one by one.
+            this.RaisePropertyChanged(nameof(TenantId));
+            this.RaisePropertyChanged(nameof(DeviceId));
+            this.RaisePropertyChanged(nameof(DeviceIpAddress));
         }
 
         private bool IsLocalValid()
@@ -341,8 +345,14 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
             var settings = _dbService.GetSettings();
             if (settings != null)
             {
-                // Only the verification flag is refreshed; other form values stay as edited.
-                IsApiVerified = settings.IsApiVerified;
+                // The Settings page stores the address, key and verification while this form is
+                // away, so the form takes the stored record again; only the IP address that the
+                // connectivity check fetched is kept.
+                var ip = DeviceIpAddress;
+                _currentSettings = settings;
+                LoadSettingsToUI();
+                DeviceId = GetMachineId();
+                DeviceIpAddress = ip;
             }
         }
         private string GetMachineId()

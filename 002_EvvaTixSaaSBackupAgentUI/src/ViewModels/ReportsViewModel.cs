@@ -50,6 +50,11 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
         private List<BackupReportItem> _allReports = new();
         public ObservableCollection<BackupReportItem> Reports { get; } = new();
 
+        /// <summary>
+        /// The row picked in the list.
+        /// </summary>
+        public BackupReportItem SelectedReport { get; set; }
+
         private string _searchText = string.Empty;
         /// <summary>
         /// These start values must equal the first list entries so the pickers open on the

@@ -182,7 +182,7 @@ public class StorageExplorerViewModel : ViewModelBase
                 ActiveDetailNode = value;
                 if (!value.IsFolder)
                 {
-                    LoadFileTimeline();
+                    LoadFileTimeline(value);
                 }
             }
         }
@@ -357,9 +357,10 @@ public class StorageExplorerViewModel : ViewModelBase
                 {
                     ActiveDetailNode = node;
 
+                    // The added node is passed on: SelectedFile may still hold the previous one here.
                     if (ActiveTab == 0 && !node.IsFolder)
                     {
-                        LoadFileTimeline();
+                        LoadFileTimeline(node);
                     }
                 }
             }
@@ -467,14 +468,14 @@ public class StorageExplorerViewModel : ViewModelBase
     /// The timeline is cleared first, so a folder, a missing file or an error leaves it empty or
     /// partly filled. Errors go only to the console.
     /// </summary>
-    private void LoadFileTimeline()
+    private void LoadFileTimeline(StorageNode? node)
     {
         TimelineItems.Clear();
-        if (SelectedFile?.File == null) return;
+        if (node?.File == null) return;
 
         try
         {
-            var timeline = _backupService.GetFileTimeline(SelectedFile.File.RelativePath);
+            var timeline = _backupService.GetFileTimeline(node.File.RelativePath);
             if (timeline != null)
                 foreach (var item in timeline) TimelineItems.Add(item);
         }
@@ -934,16 +935,17 @@ public class StorageExplorerViewModel : ViewModelBase
     private async Task ExecuteDeleteFileSet(BackupVersion? version)
     {
         if (version == null) return;
+        await DeleteSetAsync(version);
         RefreshAndCleanupAfterDelete();
     }
 
     /// <summary>
-    /// Works from the IsSelected flags in the FileNodes tree, not from SelectedNodes. Files are
-    /// deleted one at a time, so a failure stops the rest and skips the refresh.
+    /// Works from SelectedNodes, the selection that enables the command. Files are deleted one at
+    /// a time, so a failure stops the rest and skips the refresh.
     /// </summary>
     private async Task ExecuteDeleteSelectedFiles()
     {
-        var selectedFiles = GetSelectedNodes(FileNodes)
+        var selectedFiles = SelectedNodes
             .Where(n => !n.IsFolder && n.File != null)
             .ToList();
 
@@ -963,7 +965,18 @@ public class StorageExplorerViewModel : ViewModelBase
     private async Task ExecuteDeleteDatabaseSet(BackupVersion? version)
     {
         if (version == null) return;
+        await DeleteSetAsync(version);
         RefreshAndCleanupAfterDelete();
+    }
+
+    /// <summary>
+    /// Deletes every version of the job that shares the BackupSetId, releasing its chunk references
+    /// and collecting the chunks left unused.
+    /// </summary>
+    private async Task DeleteSetAsync(BackupVersion version)
+    {
+        foreach (var v in _backupService.GetBackupVersionsByJobId(version.JobId).Where(x => x.BackupSetId == version.BackupSetId))
+            await _backupService.DeleteBackupVersionAsync(v.Id, v.TenantId, v.TenantIdentifier, v.DeviceId, v.DeviceFriendlyName);
     }
 
     private async Task ExecuteDeleteSelectedDatabases()

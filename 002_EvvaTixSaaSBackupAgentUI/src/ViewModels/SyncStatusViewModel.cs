@@ -21,16 +21,13 @@ public class SyncStatusViewModel : ViewModelBase
     private readonly DatabaseService _databaseService;
     private readonly LocalDbContext _localContext;
     private readonly ITransferEngine _transferEngine;
-    private readonly AppSettings _settings;
+    private AppSettings _settings;
 
     public SyncStatusViewModel(DatabaseService databaseService, LocalDbContext localDbContext, ITransferEngine transferEngine)
     {
         _databaseService = databaseService;
         _localContext = localDbContext;
         _transferEngine = transferEngine;
-        // Settings are read once here. The same instance is updated and saved after a successful
-        // transfer, so later runs in this view model see the new sync date and hash.
-        _settings = _databaseService.GetSettings();
 
         RunSyncCommand = ReactiveCommand.CreateFromTask(async () =>
         {
@@ -100,6 +97,9 @@ public class SyncStatusViewModel : ViewModelBase
         try
         {
             Log(">>> Senkronizasyon operasyonu başlatıldı.");
+            // Settings are read at the start of each run (registration may have stored the tenant
+            // since); this instance is updated and saved after a successful transfer.
+            _settings = _databaseService.GetSettings();
 
             // --- ADIM 1: SHADOW COPY OLUŞTURMA ---
             Update("Veritabanı donduruluyor ve snapshot alınıyor...", 20);

@@ -21,7 +21,8 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.Views
             {
                 // ViewModel üzerinden gelen kapanma isteğini dinle
                 vm.CloseAction = (passwd) => {
-                    // The password becomes the result of the awaited ShowDialog.
+                    // "Success" becomes the result of the awaited ShowDialog; the caller reads
+                    // the new password from the view model.
                     this.Close(passwd);
                 }; 
             }

@@ -13,16 +13,22 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
     /// </summary>
     public class MinioChunkStorage : IChunkStorage
     {
-        private readonly MinioUploader _uploader;
+        private readonly Func<MinioUploader> _uploader;
 
-        public MinioChunkStorage(MinioUploader uploader)
+        public MinioChunkStorage(MinioUploader uploader) : this(() => uploader) { }
+
+        /// <summary>
+        /// The uploader is asked for at each call, so it can follow settings that change while the
+        /// program runs.
+        /// </summary>
+        public MinioChunkStorage(Func<MinioUploader> uploader)
         {
             _uploader = uploader;
         }
 
         public Task<bool> ChunkExistsAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash)
         {
-            return _uploader.ObjectExistsAsync(
+            return _uploader().ObjectExistsAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -31,7 +37,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task UploadChunkAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash, Stream data)
         {
-            return _uploader.UploadChunkAsync(
+            return _uploader().UploadChunkAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -41,7 +47,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task<Stream> DownloadChunkAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash)
         {
-            return _uploader.DownloadChunkAsync(
+            return _uploader().DownloadChunkAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -50,7 +56,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task DeleteChunkAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash)
         {
-            return _uploader.DeleteChunkAsync(
+            return _uploader().DeleteChunkAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -59,7 +65,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task<long> GetChunkSizeAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash)
         {
-            return _uploader.GetObjectSizeAsync(
+            return _uploader().GetObjectSizeAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -68,7 +74,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task<IEnumerable<string>> ListChunksAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType)
         {
-            return _uploader.ListObjectsAsync(
+            return _uploader().ListObjectsAsync(
                 tenantId,
                 deviceId,
                 backupType);
@@ -79,7 +85,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
         /// </summary>
         public Task<bool> ChunkExistsByHashAsync(string chunkHash)
         {
-            return _uploader.ObjectExistsByHashAsync(chunkHash);
+            return _uploader().ObjectExistsByHashAsync(chunkHash);
         }
 
         /// <summary>
@@ -90,7 +96,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
         {
             foreach (var hash in chunkHashes)
             {
-                await _uploader.DeleteChunkAsync(
+                await _uploader().DeleteChunkAsync(
                     tenantId,
                     deviceId,
                     backupType,
