@@ -17,9 +17,9 @@ namespace EvvaTix.SaaS.Backup.Agent.Service;
 public static class Program
 {
     /// <summary>
-    /// What only this program runs, on top of the UI's composition (whose IUserDecisionService is
-    /// the silent one): the scheduler and its job, the heartbeat, the device watchdog and its SaaS
-    /// client, and console logging.
+    /// What only this program runs, on top of AddChronoBackupAgent, the composition the UI uses too
+    /// (its IUserDecisionService is the silent one): the scheduler and its job, the heartbeat, the
+    /// device watchdog and its SaaS client, and console logging.
     /// </summary>
     public static IServiceCollection AddAgentService(this IServiceCollection services)
     {

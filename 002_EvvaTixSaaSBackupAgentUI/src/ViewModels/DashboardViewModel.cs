@@ -271,7 +271,7 @@ public class DashboardViewModel : ViewModelBase, IDisposable
 
             // 2. HEARTBEAT KONTROLÜ: Prosesin ruhunu (zamanlayıcısını) süzgeçten geçiriyoruz
             bool heartbeatIsFresh = settings.LastHeartbeat.HasValue &&
-                                    settings.LastHeartbeat.Value >= System.DateTime.UtcNow.AddSeconds(-45);
+                                    settings.LastHeartbeat.Value.ToUniversalTime() >= System.DateTime.UtcNow.AddSeconds(-45);
 
             // Both conditions are required. A running process with a heartbeat older than 45 s, or
             // a fresh heartbeat with no process, counts as not alive.
@@ -303,7 +303,7 @@ public class DashboardViewModel : ViewModelBase, IDisposable
             TotalJobs = dbJobs.Count + docJobs.Count;
 
             // --- HEARTBEAT KONTROLÜ ---
-            if (settings.LastHeartbeat < DateTime.UtcNow.AddSeconds(-30))
+            if (settings.LastHeartbeat?.ToUniversalTime() < DateTime.UtcNow.AddSeconds(-30))
             {
                 Status = AgentStatus.Error;
                 return;
@@ -486,7 +486,7 @@ public class DashboardViewModel : ViewModelBase, IDisposable
 
         if (settings.LastHeartbeat.HasValue)
         {
-            var diff = DateTime.UtcNow - settings.LastHeartbeat.Value;
+            var diff = DateTime.UtcNow - settings.LastHeartbeat.Value.ToUniversalTime();
             // A heartbeat exactly 30 s old counts as stopped.
             IsAlive = diff.TotalSeconds < 30;
             ServiceStatus = IsAlive ? "Çalışıyor" : "Durduruldu";
