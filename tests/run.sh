@@ -5,11 +5,7 @@ cd "$(dirname "$0")/.."
 
 . tests/services.sh
 
-# PDF reports: DejaVu Sans for the QuestPDF stand-in, pdftotext to read the reports back.
-dpkg -s fonts-dejavu-core poppler-utils >/dev/null 2>&1 || { apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq fonts-dejavu-core poppler-utils >/dev/null; }
-
 # Notification stand-ins: Vatan messaging service (stubs/saas_standin.py) and an SMTP server (aiosmtpd).
-dpkg -s python3-aiosmtpd >/dev/null 2>&1 || { apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq python3-aiosmtpd >/dev/null; }
 export VATAN_URL=http://127.0.0.1:5070/ VATAN_RECORD=/tmp/chrono-vatan.jsonl SMTP_PORT=2525 SMTP_MAILDIR=/tmp/chrono-maildir
 # The stand-in also serves update packages, one folder per version under UPDATES_DIR (the update tests fill it).
 export UPDATES_DIR=/tmp/chrono-updates
@@ -24,5 +20,5 @@ rc=${PIPESTATUS[0]}
 kill $vatan_pid $smtp_pid 2>/dev/null
 passed=$(grep -oE 'Passed: +[0-9]+' /tmp/chrono-test.log | grep -oE '[0-9]+' | awk "{s+=\$1} END {print s+0}")
 failed=$(grep -oE 'Failed: +[0-9]+' /tmp/chrono-test.log | grep -oE '[0-9]+' | awk "{s+=\$1} END {print s+0}")
-echo "${passed:-0} passed, ${failed:-0} failed"
+echo "$passed passed, $failed failed"
 exit $rc

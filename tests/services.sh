@@ -1,8 +1,12 @@
-# Sourced by tests/run.sh: installs and starts, on loopback, the database servers and the S3
-# stand-in that the tests use, and exports where they are.
+# Sourced by tests/run.sh: installs what the tests use and starts, on loopback, the database servers
+# and the S3 stand-in, and exports where they are.
 export DEBIAN_FRONTEND=noninteractive
 need=""
-for p in mariadb-server mariadb-client firebird3.0-server firebird3.0-utils postgresql-15 postgresql-client-15; do
+# The database servers, their clients and dump tools; curl, which waits for the stand-ins and makes the
+# S3 bucket; DejaVu Sans for the QuestPDF stand-in, pdftotext to read the reports back; aiosmtpd for
+# /usr/bin/python3, the SMTP stand-in (moto and boto3 come with the machine's python3).
+for p in mariadb-server mariadb-client firebird3.0-server firebird3.0-utils postgresql-15 postgresql-client-15 \
+         curl fonts-dejavu-core poppler-utils python3-aiosmtpd; do
     dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then

@@ -1,4 +1,5 @@
 using EvvaTix.SaaS.Backup.Shared.Dtos;
+using EvvaTix.SaaS.Backup.Shared.Models;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
@@ -38,7 +39,7 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
                     {
                         c.Item().Text($"İş Adı: {_model.JobName}").SemiBold();
                         c.Item().Text($"Başlangıç: {_model.StartTime.ToLocalTime():dd.MM.yyyy HH:mm:ss}   Bitiş: {_model.EndTime.ToLocalTime():dd.MM.yyyy HH:mm:ss}");
-                        c.Item().Text($"Toplam Öğe: {_model.TotalItems}   Başarılı: {_model.SuccessCount}   Hatalı: {_model.FailedCount}   Toplam Boyut: {FormatSize(_model.TotalSizeByte)}");
+                        c.Item().Text($"Toplam Öğe: {_model.TotalItems}   Başarılı: {_model.SuccessCount}   Hatalı: {_model.FailedCount}   Toplam Boyut: {SizeText.Format(_model.TotalSizeByte)}");
                     });
 
                     col.Item().PaddingTop(20).Table(table =>
@@ -66,7 +67,7 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
                                 c.Item().Text(item.ItemName).SemiBold().FontSize(10);
                                 c.Item().Text(item.FullPath).FontSize(8).FontColor(Colors.Grey.Medium);
                             });
-                            table.Cell().Element(ReportLayout.RowCell).Text(FormatSize(item.FileSize)).FontSize(9);
+                            table.Cell().Element(ReportLayout.RowCell).Text(SizeText.Format(item.FileSize)).FontSize(9);
                             table.Cell().Element(ReportLayout.RowCell).Text(item.StatusText).SemiBold()
                                 .FontColor(item.IsSuccess ? Colors.Green.Medium : Colors.Red.Medium);
                             table.Cell().Element(ReportLayout.RowCell).Text(item.ErrorMessage ?? "-").FontSize(9);
@@ -76,19 +77,6 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
 
                 ReportLayout.Footer(page.Footer());
             });
-        }
-
-        private static string FormatSize(long bytes)
-        {
-            string[] units = { "B", "KB", "MB", "GB", "TB" };
-            double size = bytes;
-            int unit = 0;
-            while (size >= 1024 && unit < units.Length - 1)
-            {
-                size /= 1024;
-                unit++;
-            }
-            return $"{size:0.##} {units[unit]}";
         }
     }
 }

@@ -3,39 +3,28 @@ using EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
 using EvvaTix.SaaS.Backup.Agent.Core.Persistence;
 using EvvaTix.SaaS.Backup.Agent.Core.Services;
 using EvvaTix.SaaS.Backup.Agent.Service;
-using EvvaTix.SaaS.Backup.Infrastructure;
-using EvvaTix.SaaS.Backup.Infrastructure.Minio;
 using EvvaTix.SaaS.Backup.Shared.Enums;
 using EvvaTix.SaaS.Backup.Shared.Models;
-using Microsoft.Extensions.DependencyInjection;
 using Quartz;
 using Quartz.Impl;
 using Xunit;
 
 namespace EvvaTix.SaaS.Backup.Tests.AgentService;
 
+using Agent = Engine.Agent;
+
 // The background agent program: its services as it joins them, over a temp LiteDB file and moto S3.
 public class AgentServiceTests
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("chrono-agent").FullName;
-    readonly ServiceProvider _services;
+    readonly Agent _agent = new(add: services => services.AddAgentService());
 
-    public AgentServiceTests()
-    {
-        _services = new ServiceCollection().AddChronoBackupAgent().AddAgentService()
-            .AddSingleton(_ => new LocalDbContext(Path.Combine(_dir, "agent.db")))
-            .AddSingleton(_ => new MinioUploader("test", "test", Environment.GetEnvironmentVariable("S3_URL") ?? "http://127.0.0.1:5055", Environment.GetEnvironmentVariable("S3_BUCKET") ?? "chrono-test"))
-            .BuildServiceProvider();
-        Db.SaveSettings(new AppSettings { TenantId = Guid.NewGuid().ToString("N"), TenantIdentifier = "acme", DeviceId = "dev1", DeviceFriendlyName = "pc" });
-    }
-
-    DatabaseService Db => _services.GetRequiredService<DatabaseService>();
-    IQuartzSchedulerService Scheduler => _services.GetRequiredService<IQuartzSchedulerService>();
+    DatabaseService Db => _agent.Get<DatabaseService>();
+    IQuartzSchedulerService Scheduler => _agent.Get<IQuartzSchedulerService>();
 
     DocumentJob FileSet(Action<DocumentJob> with)
     {
         var id = Guid.NewGuid();
-        var job = new DocumentJob { Id = id, JobName = $"Belgeler {id}", StartTime = new(3, 15, 0), SourcePaths = { _dir } };
+        var job = new DocumentJob { Id = id, JobName = $"Belgeler {id}", StartTime = new(3, 15, 0), SourcePaths = { _agent.Dir } };
         with(job);
         Db.SaveDocumentJob(job);
         return job;
@@ -93,7 +82,7 @@ public class AgentServiceTests
     [InlineData(false, BackupJobStatus.Failed)]
     public async Task A_triggered_file_set_runs_its_backup_and_ends_in_job_states(bool sourceExists, BackupJobStatus expected)
     {
-        var source = Path.Combine(_dir, "kaynak");
+        var source = Path.Combine(_agent.Dir, "kaynak");
         if (sourceExists) File.WriteAllText(Path.Combine(Directory.CreateDirectory(source).FullName, "a.txt"), "alpha");
         var set = FileSet(j => j.SourcePaths = new() { source });
         await Scheduler.StartAsync(default);
@@ -103,7 +92,7 @@ public class AgentServiceTests
         for (int i = 0; i < 300 && state?.IsRunning != false; i++)
         {
             await Task.Delay(100);
-            state = _services.GetRequiredService<JobStateQueryService>().Get(set.Id);
+            state = _agent.Get<JobStateQueryService>().Get(set.Id);
         }
         Assert.Equal(expected, state!.Status);
         Assert.Equal(sourceExists ? 1 : 0, Db.GetDocumentBackupHistory(set.Id).Count);

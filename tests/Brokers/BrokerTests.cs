@@ -4,6 +4,7 @@ using EvvaTix.SaaS.Backup.Infrastructure.SystemTools;
 using EvvaTix.SaaS.Backup.Shared.Enums;
 using EvvaTix.SaaS.Backup.Shared.Models;
 using Xunit;
+using static EvvaTix.SaaS.Backup.Tests.Engine.Agent;
 
 namespace EvvaTix.SaaS.Backup.Tests.Brokers;
 
@@ -11,8 +12,6 @@ namespace EvvaTix.SaaS.Backup.Tests.Brokers;
 // each with a database chrono_test holding a table items.
 public class BrokerTests
 {
-    static string Env(string name) => Environment.GetEnvironmentVariable(name) ?? throw new InvalidOperationException($"{name} is unset: run tests/run.sh");
-
     static DatabaseJob Job(DatabaseType type, string prefix) => new()
     {
         DatabaseType = type, ServerAddress = Env(prefix + "_HOST"), Port = int.Parse(Env(prefix + "_PORT")),

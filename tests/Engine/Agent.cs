@@ -18,11 +18,17 @@ sealed class Agent
     public readonly AppSettings Settings = new() { TenantId = Guid.NewGuid().ToString("N"), TenantIdentifier = "acme", DeviceId = "dev1", DeviceFriendlyName = "pc" };
     readonly ServiceProvider _services;
 
-    public Agent(bool detectRansomware = false)
+    /// <summary>A variable that tests/run.sh exports.</summary>
+    public static string Env(string name) => Environment.GetEnvironmentVariable(name) ?? throw new InvalidOperationException($"{name} is unset: run tests/run.sh");
+
+    /// <param name="add">Further services on top of AddChronoBackupAgent, such as a program's own.</param>
+    public Agent(bool detectRansomware = false, Action<IServiceCollection>? add = null)
     {
         Settings.EnableRansomwareDetection = detectRansomware;
-        var s3 = Environment.GetEnvironmentVariable("S3_URL") ?? throw new InvalidOperationException("S3_URL is unset: run tests/run.sh");
-        _services = new ServiceCollection().AddChronoBackupAgent()
+        var s3 = Env("S3_URL");
+        var services = new ServiceCollection().AddChronoBackupAgent();
+        add?.Invoke(services);
+        _services = services
             .AddSingleton(_ => new LocalDbContext(Path.Combine(Dir, "agent.db")))
             .AddSingleton(_ => new MinioUploader("test", "test", s3, Environment.GetEnvironmentVariable("S3_BUCKET") ?? "chrono-test"))
             .BuildServiceProvider();

@@ -6,14 +6,13 @@ using EvvaTix.SaaS.Backup.Agent.Core.Services;
 using EvvaTix.SaaS.Backup.Shared.Enums;
 using EvvaTix.SaaS.Backup.Shared.Models;
 using Xunit;
+using static EvvaTix.SaaS.Backup.Tests.Engine.Agent;
 
 namespace EvvaTix.SaaS.Backup.Tests.Engine;
 
 // The backup jobs as the file and database sets screens start them; needs the servers of tests/services.sh.
 public class EngineJobTests
 {
-    static string Env(string name) => Environment.GetEnvironmentVariable(name) ?? throw new InvalidOperationException($"{name} is unset: run tests/run.sh");
-
     [Fact]
     public async Task FileSetWithTwoSourcesKeepsAVersionPerRunAndRestoresTheChangedFile()
     {

@@ -10,6 +10,7 @@ using EvvaTix.SaaS.Backup.Shared.Dtos;
 using EvvaTix.SaaS.Backup.Shared.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static EvvaTix.SaaS.Backup.Tests.Engine.Agent;
 
 namespace EvvaTix.SaaS.Backup.Tests.UI;
 
@@ -19,8 +20,6 @@ namespace EvvaTix.SaaS.Backup.Tests.UI;
 /// </summary>
 public class SaaSJobsTests
 {
-    static string Env(string name) => Environment.GetEnvironmentVariable(name) ?? throw new InvalidOperationException(name + " is unset: run tests/run.sh");
-
     static IServiceProvider NewProgram()
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("chrono-saas").FullName);

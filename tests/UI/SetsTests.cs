@@ -9,6 +9,7 @@ using EvvaTix.SaaS.Backup.Infrastructure.Minio;
 using EvvaTix.SaaS.Backup.Shared.Enums;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static EvvaTix.SaaS.Backup.Tests.Engine.Agent;
 
 namespace EvvaTix.SaaS.Backup.Tests.UI;
 
@@ -27,8 +28,6 @@ public class SetsTests
         Opened.Add(w);
         Dispatcher.UIThread.Post(w.Close);
     });
-
-    static string Env(string name) => Environment.GetEnvironmentVariable(name) ?? throw new InvalidOperationException(name + " is unset: run tests/run.sh");
 
     static IServiceProvider NewProgram()
     {

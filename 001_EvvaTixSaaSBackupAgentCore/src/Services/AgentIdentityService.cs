@@ -118,7 +118,7 @@ public class AgentIdentityService : IAgentIdentityService
     /// </summary>
     public async Task<(bool Success, string Token, string ErrorMessage)> RegisterAsync(
         AppSettings settings,
-        CancellationToken token = default)
+        CancellationToken token)
     {
         EnsureMachineId(settings);
 

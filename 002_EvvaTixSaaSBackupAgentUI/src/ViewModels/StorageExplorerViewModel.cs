@@ -998,22 +998,6 @@ public class StorageExplorerViewModel : ViewModelBase
     }
     
     /// <summary>
-    /// Depth-first, with a parent listed before its descendants. A selected folder and its selected
-    /// children are all returned, which is why callers filter out folders.
-    /// </summary>
-    private IEnumerable<StorageNode> GetSelectedNodes(IEnumerable<StorageNode> nodes)
-    {
-        var result = new List<StorageNode>();
-        foreach (var n in nodes)
-        {
-            if (n.IsSelected) result.Add(n);
-            result.AddRange(GetSelectedNodes(n.Children));
-        }
-
-        return result;
-    }
-
-    /// <summary>
     /// The job lists and SelectedNodes are left untouched.
     /// </summary>
     private void ClearDetailedViews()

@@ -217,39 +217,4 @@ public class SyncStatusViewModel : ViewModelBase
         // New entries go to index 0, so the list reads newest first.
         SyncLogs.Insert(0, $"[{DateTime.Now:HH:mm:ss}] {msg}");
     }
-
-    /// <summary>
-    /// Turns a friendly name into lowercase [a-z0-9-]. Turkish letters are folded to ASCII, spaces
-    /// and dots become hyphens, other characters are dropped and edge hyphens are trimmed. For
-    /// example, "Muhasebe Bilgisayarı 2" becomes "muhasebe-bilgisayari-2".
-    /// </summary>
-    private string ToSafeBucketName(string? name)
-    {
-        if (string.IsNullOrWhiteSpace(name)) 
-            return "unknown-device";
-
-        // 1. Lowercase yap (Object Storage gereksinimi)
-        string clean = name.ToLowerInvariant();
-
-        // 2. Türkçe karakterleri ve yaygın yasakları değiştir (Manuel hızlı yöntem)
-        // Farklı dillerde de uyumlu olması için basit replace zinciri
-        clean = clean.Replace("ı", "i")
-                     .Replace("ğ", "g")
-                     .Replace("ü", "u")
-                     .Replace("ş", "s")
-                     .Replace("ö", "o")
-                     .Replace("ç", "c")
-                     .Replace(" ", "-")
-                     .Replace(".", "-");
-
-        // 3. Regex ile sadece [a-z0-9\-] kalsın, gerisini sil
-        clean = System.Text.RegularExpressions.Regex.Replace(clean, @"[^a-z0-9\-]", "");
-
-        // 4. Başlangıç ve sonda kalan olası tire (-) karakterini temizle
-        clean = clean.Trim('-');
-
-        // Only null or whitespace input gives "unknown-device". A name with no letters or digits,
-        // such as "!!!", comes back empty.
-        return clean;
-    }
 }

@@ -1,5 +1,3 @@
-using EvvaTix.SaaS.Backup.Shared.Dtos;
-using EvvaTix.SaaS.Backup.Shared.Enums;
 using EvvaTix.SaaS.Backup.Shared.Models;
 
 namespace EvvaTix.SaaS.Backup.Shared.Abstractions;
@@ -11,11 +9,8 @@ public interface ISchedulableJob
     TimeSpan StartTime { get; }
 }
 
-/// <summary>Lists the databases of one server and runs statements on it.</summary>
+/// <summary>Lists the databases of one server.</summary>
 public interface IDatabaseDiscoveryProvider
 {
-    DatabaseType Type { get; }
     Task<List<DatabaseSelectionItem>> GetDatabasesAsync();
-    Task<TaskResult> TestConnectionAsync();
-    Task<bool> ExecuteNonQueryAsync(string sql);
 }

@@ -20,7 +20,7 @@ public enum BackupJobStatus
     [Display(Name = "Dikkat Gerekiyor")] AttentionRequired
 }
 
-public enum ThreatLevel { Safe, Warning, Suspicious, Dangerous, Malicious, Malware }
+public enum ThreatLevel { Safe, Warning, Dangerous }
 
 public enum BackupKind { Full }
 

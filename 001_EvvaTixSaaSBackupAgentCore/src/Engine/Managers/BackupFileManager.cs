@@ -206,8 +206,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
         }
 
         /// <summary>
-        /// Copies each file of the version from its RootPath to the job destination and returns one
-        /// detail entry per file attempted.
+        /// Copies each file of the version from the first source path holding it (else from the
+        /// version's RootPath) to the job destination and returns one detail entry per file attempted.
         /// </summary>
         private async Task<List<BackupItemDetailDto>> ProcessLocalFileProcessAsync(BackupVersion version, DocumentJob job, IProgress<BackupProgressReport>? progress, CancellationToken ct)
         {
