@@ -7,7 +7,7 @@ public class UpdateBlacklistService
 {
     private readonly string _path =
         Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
             "ChronoBackup",
             "update_blacklist.json");
 

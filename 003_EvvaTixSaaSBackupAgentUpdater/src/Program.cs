@@ -44,7 +44,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Updater
             foreach (var p in Process.GetProcessesByName(name))
             {
                 // A process that has already exited or cannot be stopped is skipped.
-                try { p.Kill(); }
+                try { p.Kill(); p.WaitForExit(); }
                 catch { }
             }
         }

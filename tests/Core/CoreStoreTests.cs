@@ -82,4 +82,22 @@ public class CoreStoreTests
         var state = ctx.JobStates.FindById(id);
         Assert.Equal((BackupJobStatus.Completed, 100, false), (state.Status, state.Progress, state.IsRunning));
     }
+
+    [Fact]
+    public void Agent_data_folder_is_made_under_a_home_that_has_no_config_folder_yet()
+    {
+        var home = Directory.CreateTempSubdirectory("chrono-home").FullName;
+        var (oldHome, oldConfig) = (Environment.GetEnvironmentVariable("HOME"), Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"));
+        Environment.SetEnvironmentVariable("HOME", home);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+        try
+        {
+            Assert.Equal(Path.Combine(home, ".config", "EvvaTix", "BackupAgent"), LocalDbContext.GetAgentDataDirectory());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", oldHome);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+        }
+    }
 }

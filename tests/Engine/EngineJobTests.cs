@@ -97,8 +97,16 @@ public class EngineJobTests
         File.WriteAllText(Path.Combine(folder, "a.txt"), "second text, longer");
         await manager.ExecuteAsync(job.Id);
 
+        // Two versions may stay, but the kept one is now two days old and the set keeps files one day.
+        (job.MaxVersionsToKeep, job.FileRetentionDays) = (2, 1);
+        agent.Get<DatabaseService>().SaveDocumentJob(job);
+        var aged = agent.Get<DatabaseService>().GetDocumentBackupHistory(job.Id)[0];
+        aged.CreatedAtUtc = DateTime.UtcNow.AddDays(-2);
+        agent.Get<IFileVersionRepository>().Update(aged);
+        await manager.ExecuteAsync(job.Id);
+
         var history = agent.Get<DatabaseService>().GetDocumentBackupHistory(job.Id);
-        Assert.Equal(new[] { false, true }, history.Select(v => v.IsDeleted));
+        Assert.Equal(new[] { false, true, true }, history.Select(v => v.IsDeleted));
         Assert.False(Assert.Single(agent.Get<DatabaseService>().GetDocumentBackupHistory(other.Id)).IsDeleted);
 
         var s = agent.Settings;
@@ -106,7 +114,7 @@ public class EngineJobTests
         string Hash(BackupVersion v, string name) => v.Files.Single(f => f.RelativePath == name).Chunks.Single().Hash;
         var stored = await agent.StoredChunks("file");
         Assert.DoesNotContain(Hash(history[1], "a.txt"), stored);
-        Assert.Subset(stored, new HashSet<string> { Hash(history[0], "a.txt"), Hash(history[1], "b.txt") });
+        Assert.Subset(stored, new HashSet<string> { Hash(history[0], "a.txt"), Hash(history[0], "b.txt") });
         Assert.Contains(agent.Get<DatabaseService>().GetDocumentBackupHistory(other.Id)[0].Files[0].Chunks[0].Hash, stored);
     }
 

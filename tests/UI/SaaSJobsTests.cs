@@ -62,6 +62,9 @@ public class SaaSJobsTests
         var sp = NewProgram();
         var db = sp.GetRequiredService<DatabaseService>();
         var vm = sp.GetRequiredService<RegistrationViewModel>();
+        var about = sp.GetRequiredService<AboutViewModel>();
+        about.Activate();
+        Assert.Equal("1.0.0", about.AppVersion);
         var settings = sp.GetRequiredService<SettingsViewModel>();
         settings.ApiBaseUrl = Env("SAAS_URL");
         settings.ApiKey = Env("SAAS_API_KEY");

@@ -35,14 +35,13 @@ public class UpdateTests
     }
 
     [AvaloniaFact]
-    public async Task DownloadAndApplyAsync_unpacks_the_package_and_starts_the_updater_beside_the_program()
+    public async Task DownloadAndApplyAsync_unpacks_the_package_and_starts_the_updater_it_holds()
     {
         var version = new Version(Running.Major + 1, 0, 0);
         var updates = Offer(version);
-        // The program's folder is a temporary one whose updater only writes down its arguments.
+        // The program's folder is an empty temporary one; the package's updater only writes down its arguments.
         var app = Directory.CreateTempSubdirectory("chrono-app").FullName + "/";
-        File.WriteAllText(app + "EvvaTix.SaaS.Backup.Agent.Updater", $"#!/bin/sh\nprintf '%s\\n' \"$@\" > {app}a && mv {app}a {app}args\n");
-        File.SetUnixFileMode(app + "EvvaTix.SaaS.Backup.Agent.Updater", UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        File.WriteAllText(Path.Combine(Updates, version.ToString(), "EvvaTix.SaaS.Backup.Agent.Updater"), $"#!/bin/sh\nprintf '%s\\n' \"$@\" > {app}a && mv {app}a {app}args\n");
         var baseDirectory = AppContext.BaseDirectory;
         AppContext.SetData("APP_CONTEXT_BASE_DIRECTORY", app);
         try

@@ -21,7 +21,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Persistence
         {
             // AppData\Roaming\EvvaTix\BackupAgent
             var dir = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
                 "EvvaTix",
                 "BackupAgent"
             );

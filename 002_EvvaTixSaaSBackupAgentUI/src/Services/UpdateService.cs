@@ -12,7 +12,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.Services;
 
 /// <summary>
 /// Asks the update address that registration stored for the newest version ({url}/latest, plain
-/// text) and installs its package ({url}/{version}, a zip) with the updater lying beside the program.
+/// text) and installs its package ({url}/{version}, a zip) with the updater the package holds.
 /// </summary>
 public class UpdateService
 {
@@ -49,7 +49,7 @@ public class UpdateService
 
     /// <summary>
     /// Unpacks the version the check found into its packages folder (where RollbackService looks for
-    /// earlier versions), starts the updater with that folder and the program's folder and ends the
+    /// earlier versions), starts the updater it holds with that folder and the program's folder and ends the
     /// UI, so the updater can replace its files and start the new one. False when there is nothing
     /// to install.
     /// </summary>
@@ -57,14 +57,17 @@ public class UpdateService
     {
         if (_newVersion == null) return false;
 
-        var package = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+        var package = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
             "ChronoBackup", "packages", _newVersion);
         await using (var zip = await _http.GetStreamAsync($"{UpdateUrl}/{_newVersion}"))
             ZipFile.ExtractToDirectory(zip, package, true);
         _successService.MarkPending(_newVersion);
 
-        var updater = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory,
+        // The package's own updater, so that none of the files it overwrites is running.
+        var updater = new ProcessStartInfo(Path.Combine(package,
             OperatingSystem.IsWindows() ? "EvvaTix.SaaS.Backup.Agent.Updater.exe" : "EvvaTix.SaaS.Backup.Agent.Updater"));
+        if (!OperatingSystem.IsWindows())
+            File.SetUnixFileMode(updater.FileName, File.GetUnixFileMode(updater.FileName) | UnixFileMode.UserExecute);
         foreach (var arg in new[] { "update", package, AppContext.BaseDirectory })
             updater.ArgumentList.Add(arg);
         Process.Start(updater);

@@ -10,7 +10,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.Services;
 public class UpdateSuccessService
 {
     private static string PendingPath => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ChronoBackup", "update_pending.txt");
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ChronoBackup", "update_pending.txt");
 
     public void MarkPending(string version) => File.WriteAllText(PendingPath, version);
 

@@ -142,7 +142,7 @@ public class SettingsViewModel : ViewModelBase
         var owner = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
         if (owner == null) return;
 
-        var vm = new PasswordChangeViewModel(_dbService.GetSettings().ExplorerAccessPassword);
+        var vm = new PasswordChangeViewModel(_dbService.GetSettings().ExplorerAccessPassword ?? "");
         if (await new PasswordChangeView { DataContext = vm }.ShowDialog<string?>(owner) != "Success") return;
 
         Save(s => s.ExplorerAccessPassword = vm.NewPassword);

@@ -494,7 +494,7 @@ public class StorageExplorerViewModel : ViewModelBase
         var ct = _downloadCts.Token;
 
         var baseFolder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
+            Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.Create),
             "ChronoBackup",
             $"FileSet_{version.BackupSetId}"
         );
@@ -625,7 +625,7 @@ public class StorageExplorerViewModel : ViewModelBase
         // Requires SelectedDocumentJob to be set. Selected files go under a folder named after the
         // job, not after the backup set.
         var baseFolder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
+            Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.Create),
             "ChronoBackup",
             SelectedDocumentJob.JobName
         );
@@ -732,7 +732,7 @@ public class StorageExplorerViewModel : ViewModelBase
         var ct = _downloadCts.Token;
 
         var baseFolder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
+            Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.Create),
             "ChronoBackup",
             $"DbSet_{version.BackupSetId}"
         );
@@ -845,7 +845,7 @@ public class StorageExplorerViewModel : ViewModelBase
         StatusText = "Downloading selected databases...";
 
         var baseFolder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
+            Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.Create),
             "ChronoBackup",
             SelectedDatabaseJob.JobName
         );

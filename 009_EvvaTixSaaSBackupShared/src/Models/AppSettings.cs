@@ -22,7 +22,7 @@ public class AppSettings
     public string AgentToken { get; set; } = string.Empty;
     public string ApiBaseUrl { get; set; } = string.Empty;
     public string ApplicationCode { get; set; } = string.Empty;
-    public string ApplicationVersion { get; set; } = string.Empty;
+    public string? ApplicationVersion { get; set; }
     public string ApplicationUpdateUrl { get; set; } = string.Empty;
     public bool IsApiVerified { get; set; }
     public bool IsClientRegistered { get; set; }

@@ -162,7 +162,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 // A MaxVersionsToKeep of zero or below falls back to keeping the last 5 versions.
                 _retentionEngine.ApplyPolicy(job.Id, new RetentionPolicy
                 {
-                    KeepLastN = job.MaxVersionsToKeep > 0 ? job.MaxVersionsToKeep : 5
+                    KeepLastN = job.MaxVersionsToKeep > 0 ? job.MaxVersionsToKeep : 5,
+                    KeepDays = job.FileRetentionDays > 0 ? job.FileRetentionDays : null
                 });
 
                 sw.Stop();
