@@ -84,7 +84,8 @@ public class AgentServiceTests
     {
         var source = Path.Combine(_agent.Dir, "kaynak");
         if (sourceExists) File.WriteAllText(Path.Combine(Directory.CreateDirectory(source).FullName, "a.txt"), "alpha");
-        var set = FileSet(j => j.SourcePaths = new() { source });
+        // A cloud set, as the file set screen saves it: no destination folder.
+        var set = FileSet(j => (j.SourcePaths, j.BackupTargetType) = (new() { source }, BackupTargetType.Cloud));
         await Scheduler.StartAsync(default);
 
         await (await Quartz(set.Id))!.TriggerJob(new JobKey(set.Id.ToString()));
