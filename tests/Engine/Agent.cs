@@ -3,6 +3,7 @@ using EvvaTix.SaaS.Backup.Agent.Core.Persistence;
 using EvvaTix.SaaS.Backup.Agent.Core.Services;
 using EvvaTix.SaaS.Backup.Infrastructure;
 using EvvaTix.SaaS.Backup.Infrastructure.Minio;
+using EvvaTix.SaaS.Backup.Shared.Enums;
 using EvvaTix.SaaS.Backup.Shared.Models;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -54,7 +55,7 @@ sealed class Agent
 
     public DocumentJob FileSet(string name, params string[] sources)
     {
-        var job = new DocumentJob { Id = Guid.NewGuid(), JobName = name, SourcePaths = sources.ToList() };
+        var job = new DocumentJob { Id = Guid.NewGuid(), JobName = name, SourcePaths = sources.ToList(), BackupTargetType = BackupTargetType.Cloud };
         Get<DatabaseService>().SaveDocumentJob(job);
         return job;
     }

@@ -20,7 +20,7 @@ public class EngineJobTests
         var one = agent.Folder("one", ("a.txt", "alpha"), ("sub/b.txt", "beta"));
         var two = agent.Folder("two", ("c.txt", "gamma"));
         var job = agent.FileSet("Belgeler", one, two);
-        job.BackupTargetType = BackupTargetType.Network;
+        job.BackupTargetType = BackupTargetType.Local;
         job.DestinationPath = Path.Combine(agent.Dir, "kopya", "yeni");
         agent.Get<DatabaseService>().SaveDocumentJob(job);
         var manager = agent.Get<IBackupFileManager>();

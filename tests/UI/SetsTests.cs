@@ -104,6 +104,7 @@ public class SetsTests
             File.WriteAllText(Path.Combine(folder, name), "içerik " + name);
         await vm.AddNewJobCommand.Execute();
         vm.SelectedJob!.SourcePaths.Add(folder);
+        vm.SelectedJob.DestinationPath = folder + "-kopya";
         await vm.SaveJobCommand.Execute();
         await vm.RunNowCommand.Execute();
 

@@ -140,9 +140,9 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 versionToSave.TotalChunks = versionToSave.Files.Sum(f => f.Chunks.Count);
 
                 List<BackupItemDetailDto> fileSummaries;
-                // A Local or Cloud target (a Cloud set has no destination folder) needs no copy step,
-                // so every file is reported as successful with its recorded size.
-                if (job.BackupTargetType is BackupTargetType.Local or BackupTargetType.Cloud)
+                // A Cloud target has no destination folder and so no copy step: every file is reported
+                // as successful with its recorded size. Local and Network sets copy into the destination.
+                if (job.BackupTargetType == BackupTargetType.Cloud)
                 {
                     fileSummaries = versionToSave.Files.Select(f => new BackupItemDetailDto { ItemName = f.RelativePath, IsSuccess = true, FileSize = f.Size }).ToList();
                 }
