@@ -35,30 +35,10 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
                 page.DefaultTextStyle(x => x.FontSize(10).FontFamily("Helvetica"));
 
                 // HEADER
-                page.Header().PaddingBottom(10).BorderBottom(1).BorderColor(Colors.Grey.Lighten2).Row(row =>
-                {
-                    // The icon column is fixed at 30 points while the two text columns share the
-                    // remaining width equally.
-                    row.ConstantItem(30).AlignTop().Svg(ChronoSvg);
-
-                    row.RelativeItem().PaddingLeft(20).Column(col =>
-                    {
-                        col.Item().Text("CHRONO BACKUP").FontSize(14).ExtraBold().FontColor("#1e3a8a");
-                        col.Item().Text("Atlanan Yedekleme İşleri").FontSize(10).SemiBold().FontColor(Colors.Orange.Medium);
-                        col.Item().Text("EvvaTix SaaS Kurumsal Yedekleme Yönetimi").FontSize(8).Italic().FontColor(Colors.Grey.Medium);
-                    });
-
-                    row.RelativeItem().AlignRight().Column(col =>
-                    {
-                        // Uses the local clock of the machine rendering the report, not the jobs'
-                        // time zone, so the stamp can differ from the planned times below.
-                        col.Item().Text(DateTime.Now.ToString("dd.MM.yyyy HH:mm")).FontSize(10);
-                        // The critical-delay count is simply the number of jobs passed in, so
-                        // every listed job counts as critical; an empty list prints zero and an
-                        // empty table with only its header.
-                        col.Item().PaddingTop(5).Text($"{_jobs.Count} KRİTİK GECİKME").SemiBold().FontColor(Colors.Red.Medium).FontSize(10);
-                    });
-                });
+                // The critical-delay count is simply the number of jobs passed in, so every
+                // listed job counts as critical; an empty list prints zero and an empty table
+                // with only its header.
+                ReportLayout.Header(page.Header(), "Atlanan Yedekleme İşleri", $"{_jobs.Count} KRİTİK GECİKME");
 
                 // CONTENT
                 page.Content().PaddingVertical(20).Column(col =>
@@ -79,19 +59,10 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
                         // Başlıklar
                         table.Header(header =>
                         {
-                            // Declared inside the header callback as a static local function, so
-                            // it captures no state and is only visible to these four header cells.
-                            static IContainer CellStyle(IContainer container) => container
-                                .DefaultTextStyle(x => x.FontSize(9))
-                                .PaddingVertical(5)
-                                .BorderBottom(1).BorderColor(Colors.Grey.Medium)
-                                .Background(Colors.Grey.Lighten4)
-                                .PaddingLeft(5);
-
-                            header.Cell().Element(CellStyle).Text("İŞ ADI / JOB ID").SemiBold();
-                            header.Cell().Element(CellStyle).Text("TİP").SemiBold();
-                            header.Cell().Element(CellStyle).Text("PLANLANAN").SemiBold();
-                            header.Cell().Element(CellStyle).Text("GECİKME").SemiBold();
+                            header.Cell().Element(ReportLayout.HeaderCell).Text("İŞ ADI / JOB ID").SemiBold();
+                            header.Cell().Element(ReportLayout.HeaderCell).Text("TİP").SemiBold();
+                            header.Cell().Element(ReportLayout.HeaderCell).Text("PLANLANAN").SemiBold();
+                            header.Cell().Element(ReportLayout.HeaderCell).Text("GECİKME").SemiBold();
                         });
 
                         // Each job adds exactly four cells, matching the four columns defined
@@ -99,12 +70,7 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
                         // here shifts every later job into the wrong columns.
                         foreach (var job in _jobs)
                         {
-                            static IContainer RowStyle(IContainer container) => container
-                                .BorderBottom(0.5f)
-                                .BorderColor(Colors.Grey.Lighten2)
-                                .PaddingVertical(8).PaddingLeft(5);
-
-                            table.Cell().Element(RowStyle).Column(c =>
+                            table.Cell().Element(ReportLayout.RowCell).Column(c =>
                             {
                                 c.Item().Text(job.JobName).SemiBold().FontSize(10);
                                 c.Item().Text(job.JobId.ToString()).FontSize(8).FontColor(Colors.Grey.Medium);
@@ -112,11 +78,11 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
 
                             // A null job type prints "N/A"; ToUpper uses the current culture, so a
                             // Turkish culture turns "i" into "İ".
-                            table.Cell().Element(RowStyle).Text(job.JobType?.ToUpper() ?? "N/A").FontSize(9);
+                            table.Cell().Element(ReportLayout.RowCell).Text(job.JobType?.ToUpper() ?? "N/A").FontSize(9);
                             // The year is dropped, so jobs planned in different years show the
                             // same date text.
-                            table.Cell().Element(RowStyle).Text(job.PlannedExecutionTime.ToString("dd.MM HH:mm"));
-                            table.Cell().Element(RowStyle).Text(job.DelayDuration).SemiBold().FontColor(Colors.Red.Medium);
+                            table.Cell().Element(ReportLayout.RowCell).Text(job.PlannedExecutionTime.ToString("dd.MM HH:mm"));
+                            table.Cell().Element(ReportLayout.RowCell).Text(job.DelayDuration).SemiBold().FontColor(Colors.Red.Medium);
                         }
                     });
 
@@ -129,20 +95,7 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
                 });
 
                 // FOOTER
-                page.Footer().PaddingTop(10).AlignCenter().Column(c =>
-                {
-                    c.Item().LineHorizontal(0.5f).LineColor(Colors.Grey.Lighten2);
-                    c.Item().PaddingTop(5).Text(x =>
-                    {
-                        x.Span("EvvaTix SaaS Backup - Sayfa ");
-                        // CurrentPageNumber and TotalPages are filled in by QuestPDF at layout
-                        // time, giving text such as "Sayfa 2 / 5".
-                        x.CurrentPageNumber();
-                        x.Span(" / ");
-                        x.TotalPages();
-                    });
-                    c.Item().Text("© 2026 Chrono Backup Systems - Tüm Hakları Saklıdır.").FontSize(8).FontColor(Colors.Grey.Medium);
-                });
+                ReportLayout.Footer(page.Footer());
             });
         }
     }

@@ -5,8 +5,7 @@ using QuestPDF.Infrastructure;
 namespace EvvaTix.SaaS.Backup.Shared.Reports
 {
     /// <summary>
-    /// Header, footer and cell styles of the backup and threat reports, laid out as in
-    /// PassedJobsReportDocument.
+    /// Header, footer and cell styles of the passed-jobs, backup and threat reports.
     /// </summary>
     internal static class ReportLayout
     {
@@ -14,6 +13,8 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
         {
             container.PaddingBottom(10).BorderBottom(1).BorderColor(Colors.Grey.Lighten2).Row(row =>
             {
+                // The icon column is fixed at 30 points while the two text columns share the
+                // remaining width equally.
                 row.ConstantItem(30).AlignTop().Svg(PassedJobsReportDocument.ChronoSvg);
 
                 row.RelativeItem().PaddingLeft(20).Column(col =>
@@ -25,6 +26,8 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
 
                 row.RelativeItem().AlignRight().Column(col =>
                 {
+                    // Uses the local clock of the machine rendering the report, not the jobs' time
+                    // zone, so the stamp can differ from the planned times in a report.
                     col.Item().Text(DateTime.Now.ToString("dd.MM.yyyy HH:mm")).FontSize(10);
                     col.Item().PaddingTop(5).Text(status).SemiBold().FontColor(Colors.Red.Medium).FontSize(10);
                 });
@@ -39,6 +42,8 @@ namespace EvvaTix.SaaS.Backup.Shared.Reports
                 c.Item().PaddingTop(5).Text(x =>
                 {
                     x.Span("EvvaTix SaaS Backup - Sayfa ");
+                    // CurrentPageNumber and TotalPages are filled in by QuestPDF at layout time,
+                    // giving text such as "Sayfa 2 / 5".
                     x.CurrentPageNumber();
                     x.Span(" / ");
                     x.TotalPages();
