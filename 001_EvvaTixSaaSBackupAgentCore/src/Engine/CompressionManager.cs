@@ -55,9 +55,10 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
         /// </summary>
         public Stream CreateDecompressStream(Stream input)
         {
-            var gzip = new GZipStream(
+            using var gzip = new GZipStream(
                 input,
-                CompressionMode.Decompress);
+                CompressionMode.Decompress,
+                leaveOpen: true);
 
             var ms = new MemoryStream();
             gzip.CopyTo(ms);

@@ -14,9 +14,11 @@ public class CryptoManager
 
     public CryptoManager(string masterPassword, string salt)
     {
-        // Gelen veri boşsa, hatayı önlemek için başlangıç değerleri veriyoruz
-        var safePassword = string.IsNullOrWhiteSpace(masterPassword) ? "INITIAL_CHRONO_KEY" : masterPassword;
-        var safeSalt = string.IsNullOrWhiteSpace(salt) ? "INITIAL_SALT" : salt;
+        // A blank password or salt is refused: a fixed fallback would give every install the same key.
+        if (string.IsNullOrWhiteSpace(masterPassword) || string.IsNullOrWhiteSpace(salt))
+            throw new ArgumentException("Ana parola ve tuz boş olamaz.");
+        var safePassword = masterPassword;
+        var safeSalt = salt;
 
         // PBKDF2 with SHA-256 and 10000 iterations is deterministic. The same password and salt
         // always give the same 32-byte key, and decryption depends on that.

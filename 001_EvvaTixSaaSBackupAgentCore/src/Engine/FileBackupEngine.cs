@@ -113,13 +113,13 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
                             deviceFriendlyName,
                             backupType);
 
-                        // A failed transfer is only logged. The file is left out of the results
-                        // and the loop goes on.
+                        // A failed transfer is logged and fails the run through the catch below,
+                        // so no version is returned without the file.
                         if (!result.IsSuccess)
                         {
                             Console.WriteLine("TRANSFER ERROR: " + file.AbsolutePath);
                             Console.WriteLine(result.ErrorMessage);
-                            return;
+                            throw new Exception(result.ErrorMessage);
                         }
 
                         // Success hesaplanan chunk bilgileriyle meta veriyi ekleme

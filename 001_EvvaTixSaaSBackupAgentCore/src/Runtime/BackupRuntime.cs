@@ -39,8 +39,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Runtime
             string deviceId,
             string deviceFriendlyName)
         {
-            // The check and the inserts below are separate steps, so two concurrent calls with the
-            // same id can both pass it.
+            // Two concurrent calls with the same id can both pass this check; only the first one's
+            // TryAdd below registers, and the second fails as here.
             if (_runningJobs.ContainsKey(jobId))
             {
                 throw new Exception("Job zaten çalışıyor.");
@@ -61,7 +61,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Runtime
 
             // Registered before the await so IsRunning, StopJob and GetRunningJobs see the job
             // while it runs.
-            _runningJobs[jobId] = state;
+            if (!_runningJobs.TryAdd(jobId, state))
+                throw new Exception("Job zaten çalışıyor.");
             _cancellationTokens[jobId] = cts;
 
             try

@@ -187,15 +187,24 @@ public class BackupOrchestrator
             // them.
             _dbContext.BackupVersions.Upsert(backupVersion);
 
+            // A retention or cleanup error is noted on the report; it does not undo the stored
+            // backup, skip the temporary file removal below or reach the caller.
             if (backupVersion.IsSuccessful)
             {
-                // MaxVersionsToKeep is passed as the retention days value, and zero or a negative
-                // value falls back to 5.
-                int retentionDays = job.MaxVersionsToKeep <= 0 ? 5 : job.MaxVersionsToKeep;
-                var deletedVersions = await _retentionService.ApplyRetentionAsync(job.Id, tenantId, deviceId, retentionDays);
+                try
+                {
+                    // MaxVersionsToKeep is passed as the retention days value, and zero or a negative
+                    // value falls back to 5.
+                    int retentionDays = job.MaxVersionsToKeep <= 0 ? 5 : job.MaxVersionsToKeep;
+                    var deletedVersions = await _retentionService.ApplyRetentionAsync(job.Id, tenantId, deviceId, retentionDays);
 
-                // Cleanup works only on the versions that retention just removed.
-                await _chunkGarbageCollector.RunAsync(deletedVersions, tenantId, tenantIdentifier, deviceId, deviceFriendlyName, "database");
+                    // Cleanup works only on the versions that retention just removed.
+                    await _chunkGarbageCollector.RunAsync(deletedVersions, tenantId, tenantIdentifier, deviceId, deviceFriendlyName, "database");
+                }
+                catch (Exception ex)
+                {
+                    report.ErrorMessage = ex.Message;
+                }
             }
 
             report.EndTime = DateTime.UtcNow;

@@ -195,7 +195,7 @@ public class BackupVersionService
         {
             // Only the first non-deleted version holding this path, in storage order, is changed;
             // copies in other versions keep their chunks and references.
-            var file = version.Files.FirstOrDefault(x => x.RelativePath == relativePath);
+            var file = version.Files?.FirstOrDefault(x => x.RelativePath == relativePath);
 
             if (file != null)
             {
@@ -231,14 +231,14 @@ public class BackupVersionService
     {
         var version = _db.BackupVersions.FindById(versionId);
 
-        // An unknown id is ignored silently; an already deleted version is processed again and its
-        // references are dropped a second time.
-        if (version == null)
+        // An unknown id is ignored silently, and so is an already deleted version, whose
+        // references were dropped when it was deleted.
+        if (version == null || version.IsDeleted)
             return;
 
         // The version's own Chunks (a dump) are released, and the chunks of its Files entries, each
         // file's hashes once as its transfer added them.
-        foreach (var chunk in version.Chunks.Concat(version.Files.SelectMany(f => f.Chunks.DistinctBy(c => c.Hash))))
+        foreach (var chunk in version.Chunks.Concat((version.Files ?? new()).SelectMany(f => f.Chunks.DistinctBy(c => c.Hash))))
         {
             _refs.RemoveReference(chunk.Hash);
         }

@@ -59,7 +59,7 @@ public class JobExecutionCoordinator
         }
 
         // Linked source lets either the caller's token or Cancel stop the job.
-        var cts = CancellationTokenSource.CreateLinkedTokenSource(token);
+        using var cts = CancellationTokenSource.CreateLinkedTokenSource(token);
         _runningTokens[jobId] = cts;
 
         try

@@ -58,25 +58,26 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
             var total = version.Chunks.Sum(c => c.Size);
 
             long existing = 0;
-            // A partly written file resumes from its current length; with 3 MB already present,
-            // chunks starting below 3 MB are skipped.
+            // A partly written file resumes: a chunk ending within its current length is skipped
+            // when the bytes at its offset already hash to it.
             if (File.Exists(targetFile))
                 existing = new FileInfo(targetFile).Length;
 
             await using var fs = new FileStream(
                 targetFile,
                 FileMode.OpenOrCreate,
-                FileAccess.Write,
+                FileAccess.ReadWrite,
                 FileShare.None,
                 1024 * 1024,
                 FileOptions.RandomAccess | FileOptions.Asynchronous);
+            fs.SetLength(total);
 
             var chunks = version.Chunks
                 .OrderBy(c => c.Offset)
-                .Where(c => c.Offset >= existing)
+                .Where(c => c.Offset + c.Size > existing || !StorageExplorerFileService.IsChunkOnDisk(fs, c))
                 .ToList();
 
-            long written = existing;
+            long written = total - chunks.Sum(c => c.Size);
 
             var semaphore = new SemaphoreSlim(4);
 
@@ -122,7 +123,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
                                     fs.Write(data, 0, data.Length);
                                 }
 
-                                // The progress count starts at the length already on disk and
+                                // The progress count starts at the skipped chunks' size and
                                 // grows atomically as parallel chunks finish.
                                 Interlocked.Add(ref written, data.Length);
                                 progress?.Report(written);

@@ -134,31 +134,32 @@ public class StorageExplorerFileService
         // RESUME SUPPORT
         long existing = 0;
 
-        // Resume counts the bytes already on disk. A chunk starting below that length is treated
-        // as already written and skipped.
+        // Resume counts the bytes already on disk. A chunk that ends within that length is skipped
+        // only when the bytes at its offset already hash to it.
         if (File.Exists(targetPath))
             existing = new FileInfo(targetPath).Length;
    
         // OpenOrCreate keeps the existing bytes so that a resume only adds the chunks that are
-        // still missing.
+        // still missing; the length is set to the backed-up size, so no longer file's tail stays.
         await using var fs = new FileStream(
            targetPath,
            FileMode.OpenOrCreate,
-           FileAccess.Write,
+           FileAccess.ReadWrite,
            FileShare.None,
            1024 * 1024,
            FileOptions.Asynchronous | FileOptions.RandomAccess);
+        fs.SetLength(totalSize);
 
         // Chunks are written by offset, so the order of completion does not matter once they run
         // in parallel.
         var orderedChunks = entry.Chunks
             .OrderBy(c => c.Offset)
-            .Where(c => c.Offset >= existing)
+            .Where(c => c.Offset + c.Size > existing || !IsChunkOnDisk(fs, c))
             .ToList();
 
-        // Progress starts at the resumed length. For example, 10 MB on disk plus a 4 MB chunk
-        // reports 14 MB.
-        written = existing;
+        // Progress starts at the size of the skipped chunks. For example, 10 MB of them plus a
+        // 4 MB chunk reports 14 MB.
+        written = totalSize - orderedChunks.Sum(c => c.Size);
 
         var semaphore = new SemaphoreSlim(4);
 
@@ -258,6 +259,18 @@ public class StorageExplorerFileService
 
         await Task.WhenAll(tasks);
     }
+    /// <summary>
+    /// True when the bytes at the chunk's offset in fs already hash to the chunk, so a resumed
+    /// restore need not fetch it again.
+    /// </summary>
+    internal static bool IsChunkOnDisk(FileStream fs, ChunkDescriptor chunk)
+    {
+        var bytes = new byte[chunk.Size];
+        fs.Seek(chunk.Offset, SeekOrigin.Begin);
+        fs.ReadExactly(bytes);
+        return Convert.ToHexString(SHA256.HashData(bytes)).Equals(chunk.Hash, StringComparison.OrdinalIgnoreCase);
+    }
+
     /// <summary>
     /// Reloads the version from the store before editing, so the passed-in copy is not used for the
     /// update. Removes every entry with the same relative path, and does nothing if the version no

@@ -108,7 +108,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
 
                 // Sizes are read from disk before any upload, so the per-file progress below
                 // divides by the total of all dumps. If every dump is empty this total is zero and
-                // the division yields NaN or infinity instead of a percentage.
+                // 100 is reported instead of dividing by zero.
                 long totalBytes = backupFiles.Sum(f => new FileInfo(f).Length);
                 long processedBytes = 0;
 
@@ -126,9 +126,9 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                     };
 
                     // A failure of one file is recorded in its detail and the loop moves on, so a
-                    // single failed upload never aborts the remaining files. A cancellation thrown
-                    // inside the transfer is caught here too and only marks that file failed; the
-                    // next iteration's cancellation check then ends the run.
+                    // single failed upload never aborts the remaining files. A failure once the
+                    // user has cancelled is not caught here: it ends the run as an error, with no
+                    // retention or completion.
                     try
                     {
                         // Each file gets its own copy of the context so the per-file chunking and
@@ -184,7 +184,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                             // 50 MB done of 200 MB reports 30 + 0.25 × 70 = 47.5. The transfer
                             // engine also receives the same progress sink and may report its own
                             // values in between.
-                            double overallProgress = (30.0 + ((double)processedBytes / totalBytes) * 70.0);
+                            double overallProgress = totalBytes > 0 ? (30.0 + ((double)processedBytes / totalBytes) * 70.0) : 100;
                             progress?.Report(new BackupProgressReport(overallProgress, $"Upload: {fileName}", BackupJobStatus.InProgress, fileName));
 
                             var version = new BackupVersion
@@ -216,7 +216,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                             detail.FileSize = transferResult.TotalOriginalSize;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (!ct.IsCancellationRequested)
                     {
                         detail.IsSuccess = false;
                         detail.ErrorMessage = ex.Message;

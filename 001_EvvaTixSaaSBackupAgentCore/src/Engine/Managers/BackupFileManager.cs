@@ -115,10 +115,10 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                     newVersion = await _backupEngine.BackupAsync(
                         sourcePath, context, settings.TenantId, settings.TenantIdentifier, settings.DeviceId, settings.DeviceFriendlyName, "file", progress, newVersion);
 
-                // Unlike the query above, this one also includes deleted versions, so the
-                // incremental base can be a version that is marked deleted.
+                // Like the query above, deleted versions are left out, so the incremental base is
+                // never a version that retention removed.
                 var previousVersion = _versionRepo.GetAll()
-                    .Where(v => v.JobId == jobId)
+                    .Where(v => v.JobId == jobId && !v.IsDeleted)
                     .OrderByDescending(v => v.CreatedAtUtc)
                     .FirstOrDefault();
 
@@ -235,9 +235,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
 
             foreach (var file in version.Files)
             {
-                // Cancellation stops the loop quietly, so the result lists only the files reached
-                // so far.
-                if (ct.IsCancellationRequested) break;
+                // Cancellation ends the run with an error, so no version is saved as complete.
+                ct.ThrowIfCancellationRequested();
 
                 string destPath = Path.Combine(job.DestinationPath, file.RelativePath);
                 string sourceChunkPath = job.SourcePaths.Select(p => Path.Combine(p, file.RelativePath)).FirstOrDefault(File.Exists) ?? Path.Combine(version.RootPath, file.RelativePath);
@@ -264,7 +263,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                     fileResult.IsSuccess = true;
                     fileResult.FileSize = file.Size;
                 }
-                catch (Exception fileEx)
+                catch (Exception fileEx) when (!ct.IsCancellationRequested)
                 {
                     fileResult.IsSuccess = false;
                     fileResult.ErrorMessage = fileEx.Message;
