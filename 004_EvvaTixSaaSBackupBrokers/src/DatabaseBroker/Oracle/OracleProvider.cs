@@ -147,8 +147,16 @@ public class OracleProvider:IDatabaseDiscoveryProvider,IBackupSource
             string timestamp = DateTime.UtcNow.ToString("yyyyMMdd_HHmmss");
             string dumpFile = $"{database}_{timestamp}.dmp";
 
+            // The credentials go in a parameter file that only this user can read, not on the
+            // command line, where the process list would show the password.
+            string parFile = Path.Combine(context.WorkingDirectory, $"{database}_{timestamp}.par");
+            File.WriteAllText(parFile, string.Empty);
+            if (!OperatingSystem.IsWindows())
+                File.SetUnixFileMode(parFile, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+            File.WriteAllText(parFile, $"userid=\"{_job.Username}/{_job.Password}@{connectString}\"");
+
             string arguments =
-                $"{QuoteArgument($"{_job.Username}/{_job.Password}@{connectString}")} " +
+                $"{QuoteArgument($"parfile={parFile}")} " +
                 $"{QuoteArgument($"schemas={database}")} " +
                 $"directory=DATA_PUMP_DIR " +
                 $"{QuoteArgument($"dumpfile={dumpFile}")}";
@@ -164,6 +172,10 @@ public class OracleProvider:IDatabaseDiscoveryProvider,IBackupSource
             catch (Exception ex)
             {
                 throw new Exception($"Oracle backup başarısız: {ex.Message}", ex);
+            }
+            finally
+            {
+                File.Delete(parFile);
             }
 
             resultFiles.Add(Path.Combine(dataPumpDir, dumpFile));
