@@ -19,10 +19,10 @@ public class RollbackService
             if (!Directory.Exists(root))
                 return;
 
-            // Folders are ordered by full path string, descending; the first is taken to be the
-            // running version.
+            // Folders are named by version and ordered by it, newest first, so 1.0.10 comes before
+            // 1.0.9; the first is taken to be the running version.
             var versions = Directory.GetDirectories(root)
-                .OrderByDescending(x => x)
+                .OrderByDescending(x => Version.TryParse(Path.GetFileName(x), out var v) ? v : new Version())
                 .ToList();
 
             if (versions.Count < 2)

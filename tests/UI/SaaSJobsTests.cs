@@ -119,5 +119,9 @@ public class SaaSJobsTests
         Assert.NotNull(s.LastSyncDate);
         Assert.NotEmpty(s.LastConfigHash);
         Assert.NotEmpty(await sp.GetRequiredService<IChunkStorage>().ListChunksAsync(s.TenantId, "", s.DeviceId, "", "agentdb"));
+
+        // A second run after the first has ended syncs again.
+        await vm.RunSyncCommand.Execute();
+        Assert.NotEqual(s.LastSyncDate, sp.GetRequiredService<DatabaseService>().GetSettings().LastSyncDate);
     }
 }

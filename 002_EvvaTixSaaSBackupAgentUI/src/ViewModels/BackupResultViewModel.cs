@@ -14,6 +14,7 @@ using EvvaTix.SaaS.Notification.Engine.Models;
 using EvvaTix.SaaS.Notification.Engine.Enums;
 using ReactiveUI;
 using System.Diagnostics;
+using EvvaTix.SaaS.Backup.Agent.UI.Services;
 
 namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels;
 
@@ -119,8 +120,9 @@ public class BackupResultViewModel : ViewModelBase
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await new DialogService().ShowErrorAsync("Rapor Kaydedilemedi", ex.Message);
         }
     }
 
@@ -149,8 +151,9 @@ public class BackupResultViewModel : ViewModelBase
                 Console.WriteLine("Backup result API gönderimi başarısız.");
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await new DialogService().ShowErrorAsync("Rapor Gönderilemedi", ex.Message);
         }
     }
 
@@ -195,8 +198,9 @@ public class BackupResultViewModel : ViewModelBase
                 Channel = NotificationChannel.WhatsApp
             });
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await new DialogService().ShowErrorAsync("Mesaj Gönderilemedi", ex.Message);
         }
         finally
         {

@@ -472,6 +472,7 @@ public class DashboardViewModel : ViewModelBase, IDisposable
     {
         // Process name muhakkak .exe'siz ve tam olmalıdır
         var procs = System.Diagnostics.Process.GetProcessesByName("EvvaTix.SaaS.Backup.Agent.Service");
+        foreach (var p in procs) p.Dispose();
         return procs.Length > 0;
     }
     private async Task RefreshStatusAsync()

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using EvvaTix.SaaS.Backup.Agent.UI.Services;
 
 namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels;
 
@@ -219,8 +220,9 @@ public class PassedJobsViewModel : ViewModelBase
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await new DialogService().ShowErrorAsync("Rapor Kaydedilemedi", ex.Message);
         }
     }
 }

@@ -16,6 +16,7 @@ using System.Reactive.Linq;
 using System.Reflection;
 using System.Collections.ObjectModel;
 using System.IO;
+using EvvaTix.SaaS.Backup.Agent.UI.Services;
 
 namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
 {
@@ -166,8 +167,9 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                     workbook.SaveAs(stream);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await new DialogService().ShowErrorAsync("Dışa Aktarma Hatası", ex.Message);
             }
         }
 

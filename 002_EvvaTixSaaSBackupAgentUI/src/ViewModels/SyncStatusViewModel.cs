@@ -203,6 +203,7 @@ public class SyncStatusViewModel : ViewModelBase
             }
 
             IsCompleted = true;
+            IsBackupRunning = false;
         }
     }
 

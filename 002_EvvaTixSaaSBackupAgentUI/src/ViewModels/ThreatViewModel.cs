@@ -9,6 +9,7 @@ using System.IO;
 using System.Threading.Tasks;
 using EvvaTix.SaaS.Backup.Agent.Core.Abstractions;
 using EvvaTix.SaaS.Backup.Agent.Core.Services;
+using EvvaTix.SaaS.Backup.Agent.UI.Services;
 
 namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels;
 
@@ -211,8 +212,9 @@ public class ThreatViewModel : ViewModelBase
                 }
             }
         }
-        catch (Exception )
+        catch (Exception ex)
         {
+            await new DialogService().ShowErrorAsync("Rapor Kaydedilemedi", ex.Message);
         }
     }
 
@@ -254,8 +256,9 @@ public class ThreatViewModel : ViewModelBase
                 Console.WriteLine("Backup result API gönderimi başarısız.");
             }
         }
-        catch (Exception )
+        catch (Exception ex)
         {
+            await new DialogService().ShowErrorAsync("Rapor Gönderilemedi", ex.Message);
         }
     }
 }
