@@ -26,7 +26,9 @@ public class LinuxWorkerControlService : IWorkerControlService
             RedirectStandardOutput = true
         };
 
-        var p = Process.Start(psi);
-        return await p!.StandardOutput.ReadToEndAsync();
+        using var p = Process.Start(psi);
+        var output = await p!.StandardOutput.ReadToEndAsync();
+        await p.WaitForExitAsync();
+        return output;
     }
 }

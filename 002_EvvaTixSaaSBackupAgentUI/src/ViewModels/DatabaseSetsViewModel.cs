@@ -150,6 +150,8 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
 
         private DatabaseJobViewModel? _previousSelectedJob;
 
+        private IDisposable? _jobChangedSubscription;
+
         public DatabaseJobViewModel SelectedJob
         {
             get => _selectedJob;
@@ -175,7 +177,9 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                         }
                     }
 
-                    value.Changed.Subscribe(x => 
+                    // The previous job's subscription ends, so only the selected job marks the screen edited.
+                    _jobChangedSubscription?.Dispose();
+                    _jobChangedSubscription = value.Changed.Subscribe(x => 
                     {
                         if (x.PropertyName != nameof(IsEditMode) && x.PropertyName != nameof(IsBusy))
                         {

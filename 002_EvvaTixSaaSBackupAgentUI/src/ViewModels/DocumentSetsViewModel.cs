@@ -37,6 +37,7 @@ public class DocumentSetsViewModel : ViewModelBase
     public ObservableCollection<DocumentJobViewModel> DocumentJobs { get => _documentJobs; set => this.RaiseAndSetIfChanged(ref _documentJobs, value); }
 
     public ObservableCollection<ScheduleType> ScheduleTypes { get; } = new(Enum.GetValues<ScheduleType>());
+    private IDisposable? _jobChangedSubscription;
     public DocumentJobViewModel? SelectedJob
     {
         get => _selectedJob;
@@ -66,7 +67,9 @@ public class DocumentSetsViewModel : ViewModelBase
                     }
                 }
 
-                value.Changed.Subscribe(x =>
+                // The previous job's subscription ends, so only the selected job marks the screen edited.
+                _jobChangedSubscription?.Dispose();
+                _jobChangedSubscription = value.Changed.Subscribe(x =>
                 {
                     // Changes named IsEditMode or IsBusy are not edits. Changes also count only
                     // once a snapshot exists, so a new unsaved job does not re-enter this path.

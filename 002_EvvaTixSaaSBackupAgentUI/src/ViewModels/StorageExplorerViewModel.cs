@@ -597,10 +597,10 @@ public class StorageExplorerViewModel : ViewModelBase
         }
         finally
         {
-            // This runs on success, failure and cancel alike. _downloadCts is cleared so a later
-            // cancel does nothing, and the status stays visible for 1.5 s before it is wiped.
+            // This runs on success, failure and cancel alike. _downloadCts is cleared, when no
+            // other download has replaced it, so a later cancel does nothing, and the status stays visible for 1.5 s before it is wiped.
             IsDownloading = false;
-            _downloadCts = null;
+            if (_downloadCts?.Token == ct) _downloadCts = null;
             await Task.Delay(1500);
             StatusText = "";
         }
@@ -634,6 +634,7 @@ public class StorageExplorerViewModel : ViewModelBase
 
         var totalBytes = selectedFiles.Sum(n =>
             n.File!.Chunks.Sum(c => c.Size));
+        var selectedVersion = SelectedVersion;
 
         long downloaded = 0;
 
@@ -650,9 +651,9 @@ public class StorageExplorerViewModel : ViewModelBase
                 {
                     ct.ThrowIfCancellationRequested();
 
-                    // SelectedVersion is read when each file gets its slot, not once at the start.
-                    // All selected nodes are expected to come from that version's tree.
-                    var version = SelectedVersion;
+                    // SelectedVersion is read once at the start, so a selection change during the
+                    // download does not reach later files.
+                    var version = selectedVersion;
 
                     long lastReported = 0;
 
@@ -716,7 +717,7 @@ public class StorageExplorerViewModel : ViewModelBase
         finally
         {
             IsDownloading = false;
-            _downloadCts = null;
+            if (_downloadCts?.Token == ct) _downloadCts = null;
             await Task.Delay(1500);
             StatusText = "";
         }
@@ -822,7 +823,7 @@ public class StorageExplorerViewModel : ViewModelBase
         finally
         {
             IsDownloading = false;
-            _downloadCts = null;
+            if (_downloadCts?.Token == ct) _downloadCts = null;
             await Task.Delay(1500);
             StatusText = "";
         }
@@ -926,7 +927,7 @@ public class StorageExplorerViewModel : ViewModelBase
         finally
         {
             IsDownloading = false;
-            _downloadCts = null;
+            if (_downloadCts?.Token == ct) _downloadCts = null;
             await Task.Delay(1500);
             StatusText = "";
         }
@@ -1059,8 +1060,8 @@ public class StorageExplorerViewModel : ViewModelBase
                     (currentNode == null ? rootNodes.FirstOrDefault(n => n.Name == partName) : null) ??
                     currentNode?.Children.FirstOrDefault(n => n.Name == partName);
 
-                // An existing node is reused as is. When two entries share a path, the first entry
-                // keeps its File.
+                // An existing node is reused, a folder adding the file's size to its own. When two
+                // entries share a path, the first entry keeps its File.
                 if (existing == null)
                 {
                     var newNode = new StorageNode
@@ -1081,6 +1082,8 @@ public class StorageExplorerViewModel : ViewModelBase
                     else currentNode.Children.Add(newNode);
                     existing = newNode;
                 }
+                else if (!isLast)
+                    existing.Size += file.Size;
 
                 currentNode = existing;
             }
