@@ -79,7 +79,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Services
 
                     Console.WriteLine($"Sunucu hata döndürdü: {response.StatusCode}");
                 }
-                catch (HttpRequestException ex)
+                catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
                 {
                     Console.WriteLine("HTTP hata: " + ex.Message);
                 }
@@ -150,7 +150,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Services
 
                     Console.WriteLine($"⚠️ Tehdit gönderimi başarısız: {response.StatusCode} - {responseContent}");
                 }
-                catch (HttpRequestException ex)
+                catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
                 {
                     Console.WriteLine("❌ HTTP Bağlantı Hatası: " + ex.Message);
                 }
