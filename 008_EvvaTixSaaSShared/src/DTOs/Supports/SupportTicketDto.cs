@@ -19,6 +19,7 @@ public class SupportTicketDto
     public string TicketNumber { get; set; }
     // 1. Talep Tipi
     [Required(ErrorMessage = "Lütfen talep tipini (Bayi/Müşteri) belirtiniz.")]
+    [EnumDataType(typeof(SupportTicketType), ErrorMessage = "Lütfen talep tipini (Bayi/Müşteri) belirtiniz.")]
     public SupportTicketType SupportTicketType { get; set; }
 
     // 2. Müşteri Bilgileri

@@ -14,9 +14,9 @@ namespace EvvaTix.SaaS.Shared.Validators.Resellers
         public WalletTransactionDtoValidator()
         {
             RuleFor(x => x.WalletId).NotEmpty().WithMessage("İşlemin bir cüzdanla ilişkilendirilmesi zorunludur.");
-            // The limit is read once, when the validator is built, as local time plus five
-            // minutes, so a long-lived instance keeps an old limit.
-            RuleFor(x => x.TransactionDate).NotEmpty().WithMessage("İşlem tarihi boş bırakılamaz.").LessThanOrEqualTo(System.DateTime.Now.AddMinutes(5)).WithMessage("Gelecek bir tarihe işlem girişi yapılamaz.");
+            // The limit is read at each validation as local time plus five minutes, so a
+            // long-lived instance keeps a current limit.
+            RuleFor(x => x.TransactionDate).NotEmpty().WithMessage("İşlem tarihi boş bırakılamaz.").LessThanOrEqualTo(x => System.DateTime.Now.AddMinutes(5)).WithMessage("Gelecek bir tarihe işlem girişi yapılamaz.");
             // Any non-zero amount passes, negative ones included.
             RuleFor(x => x.Amount).NotEqual(0).WithMessage("İşlem tutarı sıfır olamaz.");
             RuleFor(x => x.Type).IsInEnum().WithMessage("Geçerli bir işlem tipi seçilmelidir.");
