@@ -57,7 +57,7 @@ namespace EvvaTix.SaaS.Notification.Engine.Providers.Email
                 {
                     foreach (var email in request.Emails)
                     {
-                        var mail = new MailMessage
+                        using var mail = new MailMessage
                         {
                             From = new MailAddress(settings.From),
                             Subject = request.Subject ?? "Notification",
