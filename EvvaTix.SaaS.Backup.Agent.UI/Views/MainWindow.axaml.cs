@@ -117,9 +117,8 @@ public partial class MainWindow : Window
         base.OnOpened(e);
         
         // Mark successful start
-        var successService = App.ServiceProvider!.GetRequiredService<Services.UpdateSuccessService>();
         // This throws if App.ServiceProvider is null or the service is not registered.
-        successService.MarkSuccess();
+        App.ServiceProvider!.GetRequiredService<Services.UpdateSuccessService>().MarkSuccess();
     }
 
     /// <summary>
@@ -127,18 +126,18 @@ public partial class MainWindow : Window
     /// </summary>
     protected override void OnClosing(WindowClosingEventArgs e)
     {
-        var window = this.DataContext as MainWindowViewModel;
+        var viewModel = this.DataContext as MainWindowViewModel;
 
-        // Without a MainWindowViewModel, the window closes normally with no tray check or
+        // Without a MainWindowViewModel, the viewModel closes normally with no tray check or
         // confirmation.
-        if (window == null)
+        if (viewModel == null)
         {
             base.OnClosing(e);
             return;
         }
         
         // If minimizing to tray is enabled, hide instead of closing
-        if (window.ShouldMinimizeToTray())
+        if (viewModel.ShouldMinimizeToTray())
         {
             // Hiding keeps the app running in the tray; only a confirmed shutdown ends it.
             e.Cancel = true;
@@ -150,7 +149,7 @@ public partial class MainWindow : Window
         e.Cancel = true;
         
         // Kapatma onayı iste
-        _ = HandleCloseAsync(window);
+        _ = HandleCloseAsync(viewModel);
     }
 
     /// <summary>

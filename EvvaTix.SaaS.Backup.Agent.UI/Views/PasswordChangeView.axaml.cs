@@ -20,10 +20,10 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.Views
             if (DataContext is PasswordChangeViewModel vm)
             {
                 // ViewModel üzerinden gelen kapanma isteğini dinle
-                vm.CloseAction = (passwd) => {
+                vm.CloseAction = (result) => {
                     // "Success" becomes the result of the awaited ShowDialog; the caller reads
                     // the new password from the view model.
-                    this.Close(passwd);
+                    this.Close(result);
                 }; 
             }
         }
