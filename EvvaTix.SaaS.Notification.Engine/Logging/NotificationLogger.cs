@@ -25,7 +25,7 @@ public class NotificationLogger : INotificationLogger
             request.Phones,
             request.Emails,
             request.Subject,
-            Message = Trim(request.Message, 200),
+            Message = Truncate(request.Message, 200),
             result = new
             {
                 result.IsSuccess,
@@ -63,7 +63,7 @@ public class NotificationLogger : INotificationLogger
     /// characters plus "...", so a 250-character message with limit 200 is logged as 203
     /// characters.
     /// </summary>
-    private static string Trim(string value, int maxLength)
+    private static string Truncate(string value, int maxLength)
     {
         if (string.IsNullOrWhiteSpace(value))
             return string.Empty;

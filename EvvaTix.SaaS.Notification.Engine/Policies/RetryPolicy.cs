@@ -27,7 +27,7 @@ namespace EvvaTix.SaaS.Notification.Engine.Policies
             Func<Task<NotificationResult>> action,
             CancellationToken ct = default)
         {
-            var exceptions = new List<string>();
+            var errors = new List<string>();
             int attempt = 0;
 
             // The bound is inclusive, so a maxRetryCount of 0 still makes one attempt.
@@ -51,12 +51,12 @@ namespace EvvaTix.SaaS.Notification.Engine.Policies
                     // out empty.
                     if (result?.Error != null)
                     {
-                        exceptions.Add(result.Error);
+                        errors.Add(result.Error);
                     }
                 }
                 catch (Exception ex)
                 {
-                    exceptions.Add(ex.Message);
+                    errors.Add(ex.Message);
                 }
 
                 // son deneme ise dur
@@ -75,7 +75,7 @@ namespace EvvaTix.SaaS.Notification.Engine.Policies
             return new NotificationResult
             {
                 IsSuccess = false,
-                Error = "Retry başarısız: " + string.Join(" | ", exceptions)
+                Error = "Retry başarısız: " + string.Join(" | ", errors)
             };
         }
 

@@ -47,39 +47,36 @@ namespace EvvaTix.SaaS.Notification.Engine.Providers.Email
             {
                 // Port defaults to 587 with SSL on (see SmtpSettings) unless the settings override
                 // them.
-                var client = new SmtpClient(settings.Host, settings.Port)
+                using var client = new SmtpClient(settings.Host, settings.Port)
                 {
                     Credentials = new NetworkCredential(settings.Username, settings.Password),
                     EnableSsl = settings.EnableSsl
                 };
 
-                using (client)
+                foreach (var email in request.Emails)
                 {
-                    foreach (var email in request.Emails)
+                    using var mail = new MailMessage
                     {
-                        using var mail = new MailMessage
-                        {
-                            From = new MailAddress(settings.From),
-                            Subject = request.Subject ?? "Notification",
-                            Body = request.Message,
-                            IsBodyHtml = true
-                        };
+                        From = new MailAddress(settings.From),
+                        Subject = request.Subject ?? "Notification",
+                        Body = request.Message,
+                        IsBodyHtml = true
+                    };
 
-                        // One recipient per message, so addresses are not exposed to each other.
-                        mail.To.Add(email);
+                    // One recipient per message, so addresses are not exposed to each other.
+                    mail.To.Add(email);
 
-                        // An attachment path that does not exist is skipped silently, and the mail
-                        // goes out without it.
-                        if (!string.IsNullOrWhiteSpace(request.FilePath) && System.IO.File.Exists(request.FilePath))
-                        {
-                            mail.Attachments.Add(new Attachment(request.FilePath));
-                        }
-
-                        await client.SendMailAsync(mail, ct);
+                    // An attachment path that does not exist is skipped silently, and the mail
+                    // goes out without it.
+                    if (!string.IsNullOrWhiteSpace(request.FilePath) && System.IO.File.Exists(request.FilePath))
+                    {
+                        mail.Attachments.Add(new Attachment(request.FilePath));
                     }
 
-                    return Success(request);
+                    await client.SendMailAsync(mail, ct);
                 }
+
+                return Success(request);
             }
             catch (Exception ex)
             {
