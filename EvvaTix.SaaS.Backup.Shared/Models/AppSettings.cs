@@ -97,19 +97,19 @@ public class AppSettings
     /// <summary>Reverses PrepareForSave; the key only matches on the machine and user that saved.</summary>
     public void PrepareForUse() => TransformSecrets(Unprotect);
 
-    private void TransformSecrets(Func<string, string> f)
+    private void TransformSecrets(Func<string, string> transform)
     {
-        string T(string v) => string.IsNullOrEmpty(v) ? v : f(v);
-        AgentToken = T(AgentToken);
-        CloudAccessKey = T(CloudAccessKey);
-        CloudSecretKey = T(CloudSecretKey);
-        MasterPassword = T(MasterPassword);
-        ExplorerAccessPassword = T(ExplorerAccessPassword);
-        NotificationSmsVatanApiKey = T(NotificationSmsVatanApiKey);
-        NotificationSmsTwilioAuthToken = T(NotificationSmsTwilioAuthToken);
-        NotificationWhatsAppVatanApiKey = T(NotificationWhatsAppVatanApiKey);
-        NotificationWhatsAppVatanPassword = T(NotificationWhatsAppVatanPassword);
-        NotificationWhatsAppTwilioToken = T(NotificationWhatsAppTwilioToken);
+        string TransformIfSet(string v) => string.IsNullOrEmpty(v) ? v : transform(v);
+        AgentToken = TransformIfSet(AgentToken);
+        CloudAccessKey = TransformIfSet(CloudAccessKey);
+        CloudSecretKey = TransformIfSet(CloudSecretKey);
+        MasterPassword = TransformIfSet(MasterPassword);
+        ExplorerAccessPassword = TransformIfSet(ExplorerAccessPassword);
+        NotificationSmsVatanApiKey = TransformIfSet(NotificationSmsVatanApiKey);
+        NotificationSmsTwilioAuthToken = TransformIfSet(NotificationSmsTwilioAuthToken);
+        NotificationWhatsAppVatanApiKey = TransformIfSet(NotificationWhatsAppVatanApiKey);
+        NotificationWhatsAppVatanPassword = TransformIfSet(NotificationWhatsAppVatanPassword);
+        NotificationWhatsAppTwilioToken = TransformIfSet(NotificationWhatsAppTwilioToken);
     }
 
     private static string Protect(string plain)
