@@ -9,7 +9,7 @@ namespace EvvaTix.SaaS.Shared.Interfaces;
 public interface IResellerUserService
 {
     Task<List<ResellerUserListDto>> GetAllAsync();
-    Task<List<ResellerUserListDto>> GetByResellerAsync(Guid ResellerId);
+    Task<List<ResellerUserListDto>> GetByResellerAsync(Guid resellerId);
     Task<Guid> CreateAsync(ResellerUserDto user, string password);
     Task UpdateAsync(Guid id, ResellerUserDto updatedUser);
     Task SoftDeleteAsync(Guid id);
