@@ -13,7 +13,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
     /// </summary>
     public class MinioChunkStorage : IChunkStorage
     {
-        private readonly Func<MinioUploader> _uploader;
+        private readonly Func<MinioUploader> _uploaderFactory;
 
         public MinioChunkStorage(MinioUploader uploader) : this(() => uploader) { }
 
@@ -21,14 +21,14 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
         /// The uploader is asked for at each call, so it can follow settings that change while the
         /// program runs.
         /// </summary>
-        public MinioChunkStorage(Func<MinioUploader> uploader)
+        public MinioChunkStorage(Func<MinioUploader> uploaderFactory)
         {
-            _uploader = uploader;
+            _uploaderFactory = uploaderFactory;
         }
 
         public Task<bool> ChunkExistsAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash)
         {
-            return _uploader().ObjectExistsAsync(
+            return _uploaderFactory().ObjectExistsAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -37,7 +37,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task UploadChunkAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash, Stream data)
         {
-            return _uploader().UploadChunkAsync(
+            return _uploaderFactory().UploadChunkAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -47,7 +47,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task<Stream> DownloadChunkAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash)
         {
-            return _uploader().DownloadChunkAsync(
+            return _uploaderFactory().DownloadChunkAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -56,7 +56,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task DeleteChunkAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash)
         {
-            return _uploader().DeleteChunkAsync(
+            return _uploaderFactory().DeleteChunkAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -65,7 +65,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task<long> GetChunkSizeAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType, string chunkHash)
         {
-            return _uploader().GetObjectSizeAsync(
+            return _uploaderFactory().GetObjectSizeAsync(
                 tenantId,
                 deviceId,
                 backupType,
@@ -74,7 +74,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
 
         public Task<IEnumerable<string>> ListChunksAsync(string tenantId, string tenantIdentifier, string deviceId, string deviceFriendlyName, string backupType)
         {
-            return _uploader().ListObjectsAsync(
+            return _uploaderFactory().ListObjectsAsync(
                 tenantId,
                 deviceId,
                 backupType);
@@ -85,7 +85,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
         /// </summary>
         public Task<bool> ChunkExistsByHashAsync(string chunkHash)
         {
-            return _uploader().ObjectExistsByHashAsync(chunkHash);
+            return _uploaderFactory().ObjectExistsByHashAsync(chunkHash);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Minio
         {
             foreach (var hash in chunkHashes)
             {
-                await _uploader().DeleteChunkAsync(
+                await _uploaderFactory().DeleteChunkAsync(
                     tenantId,
                     deviceId,
                     backupType,

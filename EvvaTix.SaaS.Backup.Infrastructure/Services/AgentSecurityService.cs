@@ -11,14 +11,14 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Services
 {
     public class AgentSecurityService : IAgentSecurityService
     {
-        private readonly IHttpClientFactory _http;
+        private readonly IHttpClientFactory _httpClientFactory;
         private readonly AgentCredentialStore _credentialStore;
 
         public AgentSecurityService(
-            IHttpClientFactory http,
+            IHttpClientFactory httpClientFactory,
             AgentCredentialStore credentialStore)
         {
-            _http = http;
+            _httpClientFactory = httpClientFactory;
             _credentialStore = credentialStore;
         }
 
@@ -27,7 +27,7 @@ namespace EvvaTix.SaaS.Backup.Infrastructure.Services
         /// </summary>
         public async Task CheckDeviceStatusAsync(CancellationToken ct)
         {
-            var client = _http.CreateClient("saas");
+            var client = _httpClientFactory.CreateClient("saas");
 
             var response = await client.GetFromJsonAsync<AgentStatusResponse>(
                 "api/agent/status", ct);
