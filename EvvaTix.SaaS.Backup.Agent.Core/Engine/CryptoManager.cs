@@ -17,14 +17,12 @@ public class CryptoManager
         // A blank password or salt is refused: a fixed fallback would give every install the same key.
         if (string.IsNullOrWhiteSpace(masterPassword) || string.IsNullOrWhiteSpace(salt))
             throw new ArgumentException("Ana parola ve tuz boş olamaz.");
-        var safePassword = masterPassword;
-        var safeSalt = salt;
 
         // PBKDF2 with SHA-256 and 10000 iterations is deterministic. The same password and salt
         // always give the same 32-byte key, and decryption depends on that.
         using var deriveBytes = new Rfc2898DeriveBytes(
-            safePassword,
-            Encoding.UTF8.GetBytes(safeSalt),
+            masterPassword,
+            Encoding.UTF8.GetBytes(salt),
             10000,
             HashAlgorithmName.SHA256);
         _key = deriveBytes.GetBytes(32); // AES-256

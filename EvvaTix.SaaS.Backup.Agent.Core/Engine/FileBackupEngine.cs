@@ -83,9 +83,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
                         var jobCtxCopy = context.Clone();
 
                         // Chunking Eşiği Kontrolü
-                        long chunkLimitBytes = (long)context.ChunkThreshold * 1024 * 1024;
-                        // ChunkThreshold is in megabytes, and the long cast keeps the product from
-                        // overflowing int. With 50, files of 52,428,800 bytes or more are chunked.
+                        long chunkLimitBytes = context.ChunkThreshold * 1024 * 1024;
+                        // ChunkThreshold is in megabytes. With 50, files of 52,428,800 bytes or more are chunked.
                         jobCtxCopy.IsChunkingEnabled = context.IsChunkingEnabled && file.Length >= chunkLimitBytes;
                         jobCtxCopy.EstimatedChunkCount = (int)Math.Ceiling((double)file.Length / Chunker.ChunkSize);
             

@@ -35,7 +35,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
             long compressedTotal = 0;
             long uploadedCount = 0;
             var chunkDescriptors = new List<ChunkDescriptor>();
-            var uploadedHashes = new HashSet<string>();
+            var referencedHashes = new HashSet<string>();
             try
             {
                 context.CancellationToken.ThrowIfCancellationRequested();
@@ -72,8 +72,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
                     deviceId, deviceFriendlyName, backupCategory, hash);
                         using var verifyMs = new MemoryStream();
                         await verifyStream.CopyToAsync(verifyMs);
-                        string after = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(verifyMs.ToArray())).ToLower();
-                        if (after != hash)
+                        string verifiedHash = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(verifyMs.ToArray())).ToLower();
+                        if (verifiedHash != hash)
                             throw new Exception($"🚨 Upload sonrası veri bozuldu: {hash}");
                         uploadedCount++;
                     }
@@ -93,7 +93,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
                     // Nothing is compressed here, so the compressed total always equals the
                     // original total.
                     compressedTotal += data.Length;
-                    uploadedHashes.Add(hash);
+                    referencedHashes.Add(hash);
                 }
                 else
                 {
@@ -134,8 +134,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
                     deviceId, deviceFriendlyName, backupCategory, hash);
                             using var verifyMs = new MemoryStream();
                             await verifyStream.CopyToAsync(verifyMs);
-                            string after = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(verifyMs.ToArray())).ToLower();
-                            if (after != hash)
+                            string verifiedHash = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(verifyMs.ToArray())).ToLower();
+                            if (verifiedHash != hash)
                                 throw new Exception($"🚨 Chunk upload bozuk: {hash}");
                             uploadedCount++;
                         }
@@ -168,7 +168,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
                             WasEncrypted = false
                         });
                         compressedTotal += chunk.Size;
-                        uploadedHashes.Add(hash);
+                        referencedHashes.Add(hash);
                     }
                     progress?.Report(new BackupProgressReport
                     {
@@ -177,10 +177,10 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine
                         Status = BackupJobStatus.Completed
                     });
                 }
-                // Reference counts change only after every chunk succeeds. uploadedHashes is a
+                // Reference counts change only after every chunk succeeds. referencedHashes is a
                 // set, so each distinct hash gains exactly one reference per transfer, whether it
                 // was uploaded or skipped.
-                UpdateChunkReferences(uploadedHashes, tenantId, deviceId);
+                UpdateChunkReferences(referencedHashes, tenantId, deviceId);
                 return new TransferResult
                 {
                     Chunks = chunkDescriptors.OrderBy(x => x.Offset).ToList(),

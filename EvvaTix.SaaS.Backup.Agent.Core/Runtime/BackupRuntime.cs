@@ -112,8 +112,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Runtime
 
                 // The source is disposed only after removal, so a later StopJob cannot find and
                 // cancel a disposed source.
-                if (_cancellationTokens.TryRemove(jobId, out var token))
-                    token.Dispose();
+                if (_cancellationTokens.TryRemove(jobId, out var removedSource))
+                    removedSource.Dispose();
             }
         }
 

@@ -14,14 +14,14 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
     {
         private readonly LocalDbContext _context;
         private readonly ITransferEngine _transferEngine;
-        private readonly DatabaseService _configService;
+        private readonly DatabaseService _databaseService;
         private readonly SemaphoreSlim _syncLock = new(1, 1);
 
-        public AgentDbSyncService(LocalDbContext context, ITransferEngine transferEngine, DatabaseService configService)
+        public AgentDbSyncService(LocalDbContext context, ITransferEngine transferEngine, DatabaseService databaseService)
         {
             _context = context;
             _transferEngine = transferEngine;
-            _configService = configService;
+            _databaseService = databaseService;
         }
 
         public async Task<AgentSyncResult> SyncToCloudAsync(bool force = false, CancellationToken ct = default)
@@ -36,7 +36,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
             string shadowPath = string.Empty;
             try
             {
-                AppSettings options = _configService.GetSettings();
+                AppSettings options = _databaseService.GetSettings();
                 string sourceDbPath = _context.DatabasePath;
 
                 if (!File.Exists(sourceDbPath))
@@ -80,7 +80,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
                         // The hash is stored only after a successful transfer, so a failed upload
                         // is retried on the next call.
                         options.LastConfigHash = currentHash;
-                        _configService.SaveSettings(options);
+                        _databaseService.SaveSettings(options);
                         return new AgentSyncResult(IsSuccess: true, Message: "Ayar yedeği buluta mühürlendi.", Hash: currentHash);
                     }
 

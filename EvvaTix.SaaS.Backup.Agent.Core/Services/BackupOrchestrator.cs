@@ -115,7 +115,7 @@ public class BackupOrchestrator
                 // ChunkThreshold is in MiB. For example, 100 gives 104,857,600 bytes, and a 250
                 // MiB file then gives an estimate of ceil(250 / 4) = 63 chunks of 4 MiB. Smaller
                 // files go as a single piece.
-                long chunkThresholdBytes = (long)job.ChunkThreshold * 1024 * 1024;
+                long chunkThresholdBytes = job.ChunkThreshold * 1024 * 1024;
                 ctx.IsChunkingEnabled = job.IsChunkingEnabled && fileInfo.Length >= chunkThresholdBytes;
                 ctx.EstimatedChunkCount = ctx.IsChunkingEnabled
                     ? (int)Math.Ceiling((double)fileInfo.Length / Chunker.ChunkSize)
@@ -193,10 +193,9 @@ public class BackupOrchestrator
             {
                 try
                 {
-                    // MaxVersionsToKeep is passed as the retention days value, and zero or a negative
-                    // value falls back to 5.
-                    int retentionDays = job.MaxVersionsToKeep <= 0 ? 5 : job.MaxVersionsToKeep;
-                    var deletedVersions = await _retentionService.ApplyRetentionAsync(job.Id, tenantId, deviceId, retentionDays);
+                    // Zero or a negative MaxVersionsToKeep falls back to keeping 5 versions.
+                    int versionsToKeep = job.MaxVersionsToKeep <= 0 ? 5 : job.MaxVersionsToKeep;
+                    var deletedVersions = await _retentionService.ApplyRetentionAsync(job.Id, tenantId, deviceId, versionsToKeep);
 
                     // Cleanup works only on the versions that retention just removed.
                     await _chunkGarbageCollector.RunAsync(deletedVersions, tenantId, tenantIdentifier, deviceId, deviceFriendlyName, "database");
@@ -301,7 +300,7 @@ public class BackupOrchestrator
                 
                 var ctx = context.Clone();
                 // Uses the same MiB threshold and chunk estimate as the database path.
-                long thresholdBytes = (long)job.ChunkThreshold * 1024 * 1024;
+                long thresholdBytes = job.ChunkThreshold * 1024 * 1024;
                 ctx.IsChunkingEnabled = job.IsChunkingEnabled && fileInfo.Length >= thresholdBytes;
                 ctx.EstimatedChunkCount = ctx.IsChunkingEnabled
                     ? (int)Math.Ceiling((double)fileInfo.Length / Chunker.ChunkSize)

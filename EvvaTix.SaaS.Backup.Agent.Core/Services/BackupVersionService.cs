@@ -272,16 +272,16 @@ public class BackupVersionService
             if (version.Files == null)
                 continue;
 
-            foreach (var x in version.Files)
+            foreach (var file in version.Files)
             {
-                if (string.IsNullOrWhiteSpace(x.RelativePath))
+                if (string.IsNullOrWhiteSpace(file.RelativePath))
                     continue;
 
                 // Substring match ignoring case, so "doc" matches both "Docs\a.txt" and
                 // "x\mydoc.pdf".
-                if (x.RelativePath.Contains(term, StringComparison.OrdinalIgnoreCase))
+                if (file.RelativePath.Contains(term, StringComparison.OrdinalIgnoreCase))
                 {
-                    yield return (version, x);
+                    yield return (version, file);
                 }
             }
         }

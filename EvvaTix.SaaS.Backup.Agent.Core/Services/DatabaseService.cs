@@ -134,16 +134,16 @@ public class DatabaseService
     }
 
     /// <summary>
-    /// Keeps the newest skipCount versions of the job and deletes the rest, failed ones included.
-    /// With 7 versions and skipCount 5, the two oldest are removed; skipCount 0 deletes every
+    /// Keeps the newest keepCount versions of the job and deletes the rest, failed ones included.
+    /// With 7 versions and keepCount 5, the two oldest are removed; keepCount 0 deletes every
     /// version.
     /// </summary>
-    public void DeleteOldVersions(Guid jobId, int skipCount)
+    public void DeleteOldVersions(Guid jobId, int keepCount)
     {
         var toDelete = _context.BackupVersions
             .Find(v => v.JobId == jobId)
             .OrderByDescending(v => v.CreatedAtUtc)
-            .Skip(skipCount)
+            .Skip(keepCount)
             .ToList();
 
         foreach (var v in toDelete)

@@ -16,14 +16,14 @@ public static class HardwareInfoService
     public static string GetMachineId()
     {
         // 1. İşletim sistemi benzersiz kimliği (Sabit Bilgi)
-        var mbSerial = GetOSUniqueIdentifier();
+        var osIdentifier = GetOSUniqueIdentifier();
 
         // 2. İlk Ağ Adaptörü MAC Adresi (Sabit Bilgi)
         var macAddress = GetFirstMacAddress();
 
         // ikisini birleştireceğiz
 
-        var uniqueString = $"{mbSerial}-{macAddress}";
+        var uniqueString = $"{osIdentifier}-{macAddress}";
 
         // CihazID' hashliyoruz
         using var sha256 = SHA256.Create();

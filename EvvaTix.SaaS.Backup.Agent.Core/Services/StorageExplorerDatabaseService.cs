@@ -96,13 +96,11 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Services
                         {
                             try
                             {
-                                var remote = await _storage.DownloadChunkAsync(version.TenantId, version.TenantIdentifier, version.DeviceId, version.DeviceFriendlyName, "database", chunk.Hash);
-
-                                await using var s = remote;
+                                await using var remote = await _storage.DownloadChunkAsync(version.TenantId, version.TenantIdentifier, version.DeviceId, version.DeviceFriendlyName, "database", chunk.Hash);
 
                                 using var ms = new MemoryStream();
 
-                                await s.CopyToAsync(ms, 1024 * 1024, ct);
+                                await remote.CopyToAsync(ms, 1024 * 1024, ct);
 
                                 var data = ms.ToArray();
 

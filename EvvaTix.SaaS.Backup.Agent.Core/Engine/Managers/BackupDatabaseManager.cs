@@ -94,7 +94,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 if (backupFiles == null || backupFiles.Count == 0)
                     throw new Exception("Yedeklenecek dosya bulunamadı.");
 
-                // 1) ENERJİK AŞAMA: Erken Güvenlik Taraması (Early Detection)
+                // Erken Güvenlik Taraması (Early Detection)
                 progress?.Report(new BackupProgressReport(10, "🔍 Güvenlik taraması yapılıyor...", BackupJobStatus.InProgress));
                 // The scan runs on all dumps before any byte is uploaded. A malicious finding, or
                 // a suspicious one the user rejects, throws SecurityException, which skips the
@@ -112,7 +112,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 long totalBytes = backupFiles.Sum(f => new FileInfo(f).Length);
                 long processedBytes = 0;
 
-                // 2) STANDART AŞAMA: Upload (Döngü)
+                // Upload (Döngü)
                 foreach (var file in backupFiles)
                 {
                     ct.ThrowIfCancellationRequested();
@@ -135,12 +135,11 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                         // compression overrides below never leak into the next file or into the
                         // shared context.
                         var transferContext = context.Clone();
-                        // ChunkThreshold is in megabytes. The long cast keeps the multiplication
-                        // from overflowing int, so a threshold of 4096 becomes 4 294 967 296 bytes
-                        // rather than wrapping. Files smaller than the threshold are sent
+                        // ChunkThreshold is in megabytes, so a threshold of 4096 becomes
+                        // 4 294 967 296 bytes. Files smaller than the threshold are sent
                         // unchunked even when chunking is enabled for the job.
                         transferContext.IsChunkingEnabled = job.IsChunkingEnabled &&
-                            fileInfo.Length >= (long)job.ChunkThreshold * 1024 * 1024;
+                            fileInfo.Length >= job.ChunkThreshold * 1024 * 1024;
                         transferContext.EstimatedChunkCount = (int)Math.Ceiling((double)fileInfo.Length / Chunker.ChunkSize);
 
                         // .bak dosyalarında sıkıştırma atlanır
@@ -236,16 +235,16 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 
                 progress?.Report(new BackupProgressReport(100, "✅ Veritabanı yedekleme tamamlandı", BackupJobStatus.Completed));
 
-                // 3) ARDINDAN AŞAMA: Retention & Garbage Collection
+                // Retention & Garbage Collection
                 int keepCount = job.MaxVersionsToKeep <= 0 ? 5 : job.MaxVersionsToKeep;
                 // Retention runs even when some files failed. It releases the chunk references of
                 // the versions it removes, and the collector then deletes the chunks left with
                 // none, so retention must finish before collection starts.
-                var allRemainingVersions = await _retentionService.ApplyRetentionAsync(
+                var deletedVersions = await _retentionService.ApplyRetentionAsync(
                     job.Id, settings.TenantId, settings.DeviceId, keepCount);
 
                 // Chunk'ları uzak sunucudan da temizle
-                await _chunkGarbageCollector.RunAsync(allRemainingVersions,
+                await _chunkGarbageCollector.RunAsync(deletedVersions,
                     settings.TenantId, settings.TenantIdentifier, settings.DeviceId, settings.DeviceFriendlyName,
                     "database");
 
@@ -341,7 +340,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
         /// user. It writes no versions, no job history and runs no retention. It also uploads with
         /// the shared context, so the .bak and size-based chunking rules are not applied.
         /// </summary>
-        public async Task<BackupResultDto> _ExecuteAsync(
+        public async Task<BackupResultDto> ExecuteSequentialAsync(
             Guid jobId,
             IProgress<BackupProgressReport>? progress = null,
             CancellationToken ct = default)
@@ -409,7 +408,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                     if (result.Level == ThreatLevel.Dangerous)
                     {
                         throw new Security.SecurityException(
-                            "SEC-RANSOMWARE-DETECTED",
+                            SecurityErrorCodes.RansomwareDetected,
                             result.Reason ?? $"🚨 Tehdit algılandı: {file}");
                     }
                 }
@@ -589,12 +588,12 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 {
                     // Ransomware throws regardless of userApproved. The check on it comes after
                     // the ransomware check so an approval can never override a malicious finding.
-                    throw new SecurityException("SEC-RANSOMWARE-DETECTED", "Ransomware tespit edildi! Dosya yedekleme güvenlik nedeniyle durduruldu.");
+                    throw new SecurityException(SecurityErrorCodes.RansomwareDetected, "Ransomware tespit edildi! Dosya yedekleme güvenlik nedeniyle durduruldu.");
                 }
                 
                 if (!userApproved)
                 {
-                    throw new SecurityException("SEC-OPERATION-CANCELLED", "Kullanıcı şüpheli aktivite nedeniyle işlemi iptal etti.");
+                    throw new SecurityException(SecurityErrorCodes.OperationCancelled, "Kullanıcı şüpheli aktivite nedeniyle işlemi iptal etti.");
                 }
             }
         }

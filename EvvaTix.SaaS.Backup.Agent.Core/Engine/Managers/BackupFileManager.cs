@@ -22,7 +22,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
         private readonly IFileVersionRepository _versionRepo;
         private readonly ChunkReferenceManager _chunkRefs;
         private readonly IChunkStorage _storage;
-        private readonly DatabaseService _docService;
+        private readonly DatabaseService _databaseService;
         private readonly IRansomwareEarlyDetectionEngine _detectionEngine;
         private readonly IUserDecisionService _userDecisionService;
 
@@ -33,7 +33,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             IFileVersionRepository versionRepo,
             ChunkReferenceManager chunkRefs,
             IChunkStorage storage,
-            DatabaseService docService,
+            DatabaseService databaseService,
             IRansomwareEarlyDetectionEngine detectionEngine,
             IUserDecisionService userDecisionService)
         {
@@ -43,7 +43,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             _versionRepo = versionRepo;
             _chunkRefs = chunkRefs;
             _storage = storage;
-            _docService = docService;
+            _databaseService = databaseService;
             _detectionEngine = detectionEngine;
             _userDecisionService = userDecisionService;
         }
@@ -54,8 +54,8 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
         public async Task<BackupResultDto> ExecuteAsync(Guid jobId, IProgress<BackupProgressReport>? progress = null, CancellationToken ct = default)
         {
             var sw = Stopwatch.StartNew();
-            var job = _docService.GetDocumentJobById(jobId);
-            var settings = _docService.GetSettings();
+            var job = _databaseService.GetDocumentJobById(jobId);
+            var settings = _databaseService.GetSettings();
             Guid currentSetId = Guid.NewGuid();
             // Built before the null check, so the label can read " - <date>" but is only used once
             // the job is known to exist.
@@ -148,7 +148,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 }
                 else
                 {
-                    fileSummaries = await ProcessLocalFileProcessAsync(versionToSave, job, progress, ct);
+                    fileSummaries = await CopyFilesToDestinationAsync(versionToSave, job, progress, ct);
                 }
 
                 resultSummary.Items = fileSummaries;
@@ -171,10 +171,10 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
 
                 // Any failed file downgrades the result to Warning; the job still counts as having
                 // run.
-                var result = resultSummary.FailedCount == 0 ? BackupJobStatus.Completed : BackupJobStatus.Warning;
-                UpdateJobStatus(job, result, sw.Elapsed, resultSummary.FailedCount > 0 ? $"{resultSummary.FailedCount} hata mevcut." : string.Empty);
+                var finalStatus = resultSummary.FailedCount == 0 ? BackupJobStatus.Completed : BackupJobStatus.Warning;
+                UpdateJobStatus(job, finalStatus, sw.Elapsed, resultSummary.FailedCount > 0 ? $"{resultSummary.FailedCount} hata mevcut." : string.Empty);
 
-                progress?.Report(new BackupProgressReport(100, "✅ İşlem tamamlandı.", result));
+                progress?.Report(new BackupProgressReport(100, "✅ İşlem tamamlandı.", finalStatus));
                 return resultSummary;
             }
             catch (SecurityException ex)
@@ -210,7 +210,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
         /// Copies each file of the version from the first source path holding it (else from the
         /// version's RootPath) to the job destination and returns one detail entry per file attempted.
         /// </summary>
-        private async Task<List<BackupItemDetailDto>> ProcessLocalFileProcessAsync(BackupVersion version, DocumentJob job, IProgress<BackupProgressReport>? progress, CancellationToken ct)
+        private async Task<List<BackupItemDetailDto>> CopyFilesToDestinationAsync(BackupVersion version, DocumentJob job, IProgress<BackupProgressReport>? progress, CancellationToken ct)
         {
             var details = new List<BackupItemDetailDto>();
             if (version?.Files == null)
@@ -239,7 +239,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 ct.ThrowIfCancellationRequested();
 
                 string destPath = Path.Combine(job.DestinationPath, file.RelativePath);
-                string sourceChunkPath = job.SourcePaths.Select(p => Path.Combine(p, file.RelativePath)).FirstOrDefault(File.Exists) ?? Path.Combine(version.RootPath, file.RelativePath);
+                string sourceFilePath = job.SourcePaths.Select(p => Path.Combine(p, file.RelativePath)).FirstOrDefault(File.Exists) ?? Path.Combine(version.RootPath, file.RelativePath);
 
                 string? destDir = Path.GetDirectoryName(destPath);
                 if (!string.IsNullOrEmpty(destDir) && !Directory.Exists(destDir))
@@ -254,7 +254,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
                 try
                 {
                     progress?.Report(new BackupProgressReport(60, $"Kopyalama başlatılıyor: {file.RelativePath}", BackupJobStatus.Running, file.RelativePath));
-                    await CopyWithRetryAsync(sourceChunkPath, destPath, ct);
+                    await CopyWithRetryAsync(sourceFilePath, destPath, ct);
                     processedBytes += file.Size;
                     // Copy progress runs from 60 to 90 percent by bytes; for example 50 of 200
                     // bytes gives 60 + 0.25 * 30 = 67.5.
@@ -341,7 +341,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             job.LastDuration = duration;
             job.LastError = error;
             job.LastRun = DateTime.UtcNow;
-            _docService.UpsertDocumentJob(job);
+            _databaseService.UpsertDocumentJob(job);
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
         /// </summary>
         private async Task RunEarlyDetectionAsync(IEnumerable<string> sourcePaths, BackupResultDto resultSummary, CancellationToken ct)
         {
-            var settings = _docService.GetSettings();
+            var settings = _databaseService.GetSettings();
 
             IEnumerable<string> allFiles = sourcePaths.Where(Directory.Exists).SelectMany(p => Directory.EnumerateFiles(p, "*", SearchOption.AllDirectories));
 
@@ -392,10 +392,10 @@ namespace EvvaTix.SaaS.Backup.Agent.Core.Engine.Managers
             {
                 // The dialog is shown even when ransomware is found, but the answer only matters
                 // when the files are only suspicious.
-                bool cont = await _userDecisionService.ShowThreatDialogAsync(summary);
+                bool userApproved = await _userDecisionService.ShowThreatDialogAsync(summary);
                 // Ransomware varsa kesinlikle yedeklemeyi durdur.
-                if (summary.HasRansomware) throw new SecurityException("SEC-RANSOMWARE-DETECTED", "Ransomware tespit edildi! Dosya yedekleme güvenlik nedeniyle durduruldu.");
-                if (!cont) throw new SecurityException("SEC-OPERATION-CANCELLED", "Kullanıcı şüpheli aktivite nedeniyle işlemi iptal etti.");
+                if (summary.HasRansomware) throw new SecurityException(SecurityErrorCodes.RansomwareDetected, "Ransomware tespit edildi! Dosya yedekleme güvenlik nedeniyle durduruldu.");
+                if (!userApproved) throw new SecurityException(SecurityErrorCodes.OperationCancelled, "Kullanıcı şüpheli aktivite nedeniyle işlemi iptal etti.");
             }
         }
     }
