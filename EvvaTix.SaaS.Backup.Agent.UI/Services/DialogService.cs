@@ -56,7 +56,7 @@ public class DialogService : IDialogService
                 ContentMessage = message,
                 Markdown = markdown,
                 ButtonDefinitions = ButtonEnum.Ok, Icon = MsBox.Avalonia.Enums.Icon.Info,
-                WindowIcon = GetAppIcon(), // İKON EKLENDİ
+                WindowIcon = GetAppIcon(),
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 MinWidth = width,
                 MinHeight = height,

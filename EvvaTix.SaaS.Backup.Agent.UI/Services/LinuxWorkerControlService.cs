@@ -11,7 +11,7 @@ public class LinuxWorkerControlService : IWorkerControlService
 
     public async Task<bool> IsRunningAsync()
     {
-        var res = await Bash("systemctl is-active chronobackup");
+        var res = await Bash($"systemctl is-active {ServiceName}");
         // systemctl prints the unit state. Only the exact text "active" counts as running; states
         // such as "activating" or "inactive" do not.
         return res.Trim() == "active";

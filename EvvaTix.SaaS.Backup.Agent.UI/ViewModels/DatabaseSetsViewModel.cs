@@ -298,10 +298,10 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
 
             // Save and Cancel are enabled only while editing. Delete is enabled only for a
             // selected set outside edit mode.
-            var hasSelectedObservable = this.WhenAnyValue(
+            var isEditModeObservable = this.WhenAnyValue(
                 x => x.IsEditMode);
 
-            var isItemSelectedObservable = this.WhenAnyValue(
+            var canDeleteObservable = this.WhenAnyValue(
                 x => x.SelectedJob, 
                 x => x.IsEditMode,
                 (job, editMode) => job != null && !editMode);
@@ -311,19 +311,19 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
 
             // RunNow passes only the Id to the backup manager, so it is enabled only for a stored
             // set (non-empty Id) with no pending edits.
-            var canTestAndSave = this.WhenAnyValue(
+            var canRunNowObservable = this.WhenAnyValue(
                 x => x.SelectedJob, 
                 x => x.IsEditMode,
                 (job, editMode) => job != null && !editMode && job.Id != Guid.Empty);
 
             AddNewJobCommand = ReactiveCommand.Create(ExecuteAddNewJob);
-            CancelEditCommand = ReactiveCommand.Create(CancelEdit, hasSelectedObservable);
-            SaveJobCommand = ReactiveCommand.CreateFromTask(SaveJob, hasSelectedObservable);
-            DeleteJobCommand = ReactiveCommand.CreateFromTask(DeleteJob, isItemSelectedObservable);
+            CancelEditCommand = ReactiveCommand.Create(CancelEdit, isEditModeObservable);
+            SaveJobCommand = ReactiveCommand.CreateFromTask(SaveJob, isEditModeObservable);
+            DeleteJobCommand = ReactiveCommand.CreateFromTask(DeleteJob, canDeleteObservable);
             
             TestConnectionCommand = ReactiveCommand.CreateFromTask(ExecuteTestConnection, hasJobObservable); 
             BrowseDestinationCommand = ReactiveCommand.CreateFromTask(BrowseDestinationAction);
-            RunNowCommand = ReactiveCommand.CreateFromTask(ExecuteRunNow, canTestAndSave);
+            RunNowCommand = ReactiveCommand.CreateFromTask(ExecuteRunNow, canRunNowObservable);
             // Ignored while busy, so selection changes during a test or backup do not mark the set
             // edited.
             ItemSelectionChangedCommand = ReactiveCommand.Create(() => { if(!IsBusy) IsEditMode = true; });
@@ -737,9 +737,8 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                 this.RaisePropertyChanged(nameof(IsDetailVisible));
                 this.RaisePropertyChanged(nameof(SelectedJob));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
                 await _dialogService.ShowErrorAsync("Hata", "Kayıt silinirken bir sorun oluştu.", 450, 150);
             }
             finally
@@ -835,7 +834,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
         /// </summary>
         private DatabaseJob MapToDomainModel(DatabaseJobViewModel vm)
         {
-            var job = new DatabaseJob
+            return new DatabaseJob
             {
                 Id = vm.Id,
                 JobName = vm.JobName,
@@ -871,7 +870,6 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                 DayOfMonth = vm.DayOfMonth,
                 MaxVersionsToKeep = vm.MaxVersionsToKeep
             };
-            return job;
         }
 
         private void UpdateAvailableStrategies(DatabaseType type)

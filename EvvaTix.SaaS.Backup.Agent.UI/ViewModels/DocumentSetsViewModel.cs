@@ -170,14 +170,14 @@ public class DocumentSetsViewModel : ViewModelBase
 
         var isEditModeObservable = this.WhenAnyValue(x => x.IsEditMode);
 
-        var showSaveCancelObservable = this.WhenAnyValue(
+        var canDeleteObservable = this.WhenAnyValue(
             x => x.SelectedJob,
             x => x.IsEditMode,
             (job, editMode) => job != null && !editMode);
 
         var isJobNotNullObservable = this.WhenAnyValue(x => x.SelectedJob).Select(job => job != null);
 
-        var showDeleteObservable = this.WhenAnyValue(
+        var canRunNowObservable = this.WhenAnyValue(
             x => x.SelectedJob,
             x => x.IsEditMode,
             (job, editMode) => job != null && !editMode && job.Id != Guid.Empty);
@@ -187,7 +187,7 @@ public class DocumentSetsViewModel : ViewModelBase
         CancelEditCommand = ReactiveCommand.Create(CancelEdit, isEditModeObservable);
         SaveJobCommand = ReactiveCommand.CreateFromTask(SaveJob, isEditModeObservable);
         // Delete is enabled only while a job is selected and not being edited.
-        DeleteJobCommand = ReactiveCommand.CreateFromTask(DeleteJob, showSaveCancelObservable);
+        DeleteJobCommand = ReactiveCommand.CreateFromTask(DeleteJob, canDeleteObservable);
 
         AddFileCommand = ReactiveCommand.CreateFromTask(AddFileAction, isJobNotNullObservable);
         AddFolderCommand = ReactiveCommand.CreateFromTask(AddFolderAction, isJobNotNullObservable);
@@ -195,7 +195,7 @@ public class DocumentSetsViewModel : ViewModelBase
         BrowseDestinationCommand = ReactiveCommand.CreateFromTask(BrowseDestinationAction);
 
         // Run Now needs a saved job (non-empty id) with no pending edits.
-        RunNowCommand = ReactiveCommand.CreateFromTask(ExecuteRunNow, showDeleteObservable);
+        RunNowCommand = ReactiveCommand.CreateFromTask(ExecuteRunNow, canRunNowObservable);
 
         // Any property change on the selected job, except one named IsEditMode, switches the
         // screen into edit mode.
@@ -274,11 +274,11 @@ public class DocumentSetsViewModel : ViewModelBase
                     (resultDto, _pdfService, _notificationPublisher, _databaseService, _notificationService);
                 var dialog = new BackupResultDialog { DataContext = backupResultVM };
 
-                var topLevel = (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+                var mainWindow = (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
                 // The dialog is modal over the main window only when that window exists and is
                 // visible. Otherwise it opens as its own window.
-                if (topLevel != null && topLevel.IsVisible)
-                    dialog.ShowDialog(topLevel);
+                if (mainWindow != null && mainWindow.IsVisible)
+                    dialog.ShowDialog(mainWindow);
                 else
                     dialog.Show();
             });

@@ -270,7 +270,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
             // The stored record first, so a device keeps its id and name; only a new device gets
             // an id (its name defaults to the machine name).
             LoadSettingsToUI();
-            DeviceId = GetMachineId();
+            DeviceId = GetOrCreateDeviceId();
             await CheckConnectivityAndFetchIpAsync();
         }
 
@@ -351,11 +351,11 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                 var ip = DeviceIpAddress;
                 _currentSettings = settings;
                 LoadSettingsToUI();
-                DeviceId = GetMachineId();
+                DeviceId = GetOrCreateDeviceId();
                 DeviceIpAddress = ip;
             }
         }
-        private string GetMachineId()
+        private string GetOrCreateDeviceId()
         {
            
 

@@ -32,8 +32,8 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
 
         public string SelectedStatusFilter
         {
-            get => _selectedStatus;
-            set => this.RaiseAndSetIfChanged(ref _selectedStatus, value);
+            get => _selectedStatusFilter;
+            set => this.RaiseAndSetIfChanged(ref _selectedStatusFilter, value);
         }
 
         public string SelectedDateRange
@@ -61,7 +61,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
         /// These start values must equal the first list entries so the pickers open on the
         /// no-filter choice.
         /// </summary>
-        private string _selectedStatus = "Hepsi";
+        private string _selectedStatusFilter = "Hepsi";
         private string _selectedDateRange = "Hepsi";
         /// <summary>
         /// Each entry besides "Hepsi" must match an arm of the switch in ApplyFilters. An unmatched
@@ -111,7 +111,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                 // export does nothing.
                 if (topLevel == null) return;
                 
-                var savePath = await topLevel.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
+                var saveFile = await topLevel.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
                 {
                     Title = "Excel Raporunu Kaydet",
                     SuggestedFileName = $"Yedekleme_Raporu_{DateTime.Now:yyyyMMdd_HHmm}.xlsx",
@@ -126,7 +126,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                 });
                 
                 // A null result means the user closed the picker without choosing a file.
-                if (savePath != null)
+                if (saveFile != null)
                 {
                     using var workbook = new XLWorkbook();
                     var ws = workbook.Worksheets.Add("Raporlar");
@@ -163,7 +163,7 @@ namespace EvvaTix.SaaS.Backup.Agent.UI.ViewModels
                     
                     // The stream is opened only after the workbook is fully built, so a cancelled
                     // picker never creates a file.
-                    await using var stream = await savePath.OpenWriteAsync();
+                    await using var stream = await saveFile.OpenWriteAsync();
                     workbook.SaveAs(stream);
                 }
             }

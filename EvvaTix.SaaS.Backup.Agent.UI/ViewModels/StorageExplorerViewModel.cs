@@ -310,17 +310,17 @@ public class StorageExplorerViewModel : ViewModelBase
 
         // The delete commands share these guards. Count changes arrive as property notifications
         // from the ObservableCollection.
-        var canDownload = this.WhenAnyValue(x => x.SelectedNodes.Count).Select(count => count > 0);
-        var canDownloadVersion = this.WhenAnyValue(x => x.IsVersionSelected);
+        var hasSelectedNodes = this.WhenAnyValue(x => x.SelectedNodes.Count).Select(count => count > 0);
+        var hasSelectedVersion = this.WhenAnyValue(x => x.IsVersionSelected);
 
         // Paralel Komutların Bağlanması
         DownloadFileSetCommand = ReactiveCommand.CreateFromTask<BackupVersion>(ExecuteDownloadFileSet,
-            canDownloadVersion);
+            hasSelectedVersion);
         DownloadDatabaseSetCommand = ReactiveCommand.CreateFromTask<BackupVersion>(ExecuteDownloadDatabaseSet,
-            canDownloadVersion);
-        DownloadSelectedFilesCommand = ReactiveCommand.CreateFromTask(ExecuteDownloadSelectedFiles, canDownload);
+            hasSelectedVersion);
+        DownloadSelectedFilesCommand = ReactiveCommand.CreateFromTask(ExecuteDownloadSelectedFiles, hasSelectedNodes);
         DownloadSelectedDatabasesCommand =
-            ReactiveCommand.CreateFromTask(ExecuteDownloadSelectedDatabases, canDownload);
+            ReactiveCommand.CreateFromTask(ExecuteDownloadSelectedDatabases, hasSelectedNodes);
         
         // These subscriptions show command failures, including cancellation and out-of-folder
         // paths, in StatusText. Without them ReactiveUI would route the exception to its default
@@ -331,11 +331,11 @@ public class StorageExplorerViewModel : ViewModelBase
         DownloadSelectedDatabasesCommand.ThrownExceptions.Subscribe(ex => StatusText = ex.Message);
 
         DeleteFileSetCommand = ReactiveCommand.CreateFromTask<BackupVersion>(ExecuteDeleteFileSet,
-            canDownloadVersion);
+            hasSelectedVersion);
         DeleteDatabaseSetCommand = ReactiveCommand.CreateFromTask<BackupVersion>(ExecuteDeleteDatabaseSet,
-            canDownloadVersion);
-        DeleteSelectedFilesCommand = ReactiveCommand.CreateFromTask(ExecuteDeleteSelectedFiles, canDownload);
-        DeleteSelectedDatabasesCommand = ReactiveCommand.CreateFromTask(ExecuteDeleteSelectedDatabases, canDownload);
+            hasSelectedVersion);
+        DeleteSelectedFilesCommand = ReactiveCommand.CreateFromTask(ExecuteDeleteSelectedFiles, hasSelectedNodes);
+        DeleteSelectedDatabasesCommand = ReactiveCommand.CreateFromTask(ExecuteDeleteSelectedDatabases, hasSelectedNodes);
         
         DeleteFileSetCommand.ThrownExceptions.Subscribe(ex => StatusText = ex.Message);
         DeleteDatabaseSetCommand.ThrownExceptions.Subscribe(ex => StatusText = ex.Message);
@@ -634,6 +634,8 @@ public class StorageExplorerViewModel : ViewModelBase
 
         var totalBytes = selectedFiles.Sum(n =>
             n.File!.Chunks.Sum(c => c.Size));
+        // SelectedVersion is read once at the start, so a selection change during the download
+        // does not reach later files.
         var selectedVersion = SelectedVersion;
 
         long downloaded = 0;
@@ -650,10 +652,6 @@ public class StorageExplorerViewModel : ViewModelBase
                 try
                 {
                     ct.ThrowIfCancellationRequested();
-
-                    // SelectedVersion is read once at the start, so a selection change during the
-                    // download does not reach later files.
-                    var version = selectedVersion;
 
                     long lastReported = 0;
 
@@ -691,10 +689,10 @@ public class StorageExplorerViewModel : ViewModelBase
                     var tempPath = finalPath + ".tmp";
 
                     await _fileService.DownloadFileAsync(
-                        version.TenantId,
-                        version.TenantIdentifier,
-                        version.DeviceId,
-                        version.DeviceFriendlyName,
+                        selectedVersion.TenantId,
+                        selectedVersion.TenantIdentifier,
+                        selectedVersion.DeviceId,
+                        selectedVersion.DeviceFriendlyName,
                         node.File,
                         tempPath,
                         progress,

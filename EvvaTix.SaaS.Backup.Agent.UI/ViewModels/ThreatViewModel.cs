@@ -26,7 +26,7 @@ public class ThreatViewModel : ViewModelBase
     private readonly IPdfService _pdfService;
     private readonly INotificationPublisher _notificationPublisher;
     private readonly DatabaseService _databaseService;
-    private readonly bool _isForced; // 🆕 YENİ: Bakım modunda mı?
+    private readonly bool _isForced; // Bakım modunda mı?
 
     public ThreatViewModel(
         ThreatSummary summary,
@@ -48,7 +48,6 @@ public class ThreatViewModel : ViewModelBase
         PrintThreatReportCommand = ReactiveCommand.CreateFromTask(ExecutePrintReportAsync);
         EmailThreatReportCommand = ReactiveCommand.CreateFromTask(ExecuteEmailReportAsync);
 
-        // GÜNCELLEME: Unit yerine bool dönüyoruz
         ConfirmCommand = ReactiveCommand.Create<bool>(() => true); // Riski Al (Devam Et)
         // Confirm returns true and Cancel returns false, so the caller reads the user's decision
         // from the command result.
@@ -91,7 +90,6 @@ public class ThreatViewModel : ViewModelBase
 
         AllThreatItems = list;
     }
-    // 🆕 YENİ UI ÖZELLİKLERİ (Props)
     public bool ShowDecisionButtons => !IsCritical && !_isForced;
     /// <summary>
     /// This is always the opposite of ShowDecisionButtons. Ransomware or forced mode leaves only
@@ -165,10 +163,10 @@ public class ThreatViewModel : ViewModelBase
                 return;
 
             // The last entry in the window list owns the save dialog.
-            var mainWindow = desktop.Windows[^1];
-            if (mainWindow == null) return;
+            var ownerWindow = desktop.Windows[^1];
+            if (ownerWindow == null) return;
 
-            var storageProvider = mainWindow.StorageProvider;
+            var storageProvider = ownerWindow.StorageProvider;
 
             // Dosya kaydetme diyaloğunu aç
             var file = await storageProvider.SaveFilePickerAsync(new Avalonia.Platform.Storage.FilePickerSaveOptions
@@ -237,8 +235,8 @@ public class ThreatViewModel : ViewModelBase
             var result = new ThreatResultDto
             {
                 AgentName = System.Environment.MachineName,
-                AgentUserName = settings.UserFullName ?? null,
-                AgentUserEmail = settings.UserEmail ?? null,
+                AgentUserName = settings.UserFullName,
+                AgentUserEmail = settings.UserEmail,
                 JobName = $"{(IsCritical ? "❌" : "⚠️")} [{DateTime.Now:HH:mm}] {_summary.JobName}",
                 IsCritical = IsCritical,
                 RansomwareFileCount = RansomwareFiles.Count,
