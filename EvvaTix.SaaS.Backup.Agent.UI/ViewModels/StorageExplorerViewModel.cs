@@ -598,7 +598,8 @@ public class StorageExplorerViewModel : ViewModelBase
         finally
         {
             // This runs on success, failure and cancel alike. _downloadCts is cleared, when no
-            // other download has replaced it, so a later cancel does nothing, and the status stays visible for 1.5 s before it is wiped.
+            // other download has replaced it, so a later cancel does nothing, and the status stays
+            // visible for 1.5 s before it is wiped.
             IsDownloading = false;
             if (_downloadCts?.Token == ct) _downloadCts = null;
             await Task.Delay(1500);
